@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
 
-using DHLocalization = SelsaRenStudio.Localization.Localization;
 
 public class BirzzleHudManager : HudManager
 {
@@ -256,7 +255,7 @@ public class BirzzleHudManager : HudManager
         // With Simplified Chinese, the daily reward board is visible only while collectable.
         // RefreshDailyRewardBtn2 then shows the second daily reward button whenever this board is
         // hidden.
-        if (m_dailyRewardBoard == transBoard && GameEnviroment.Instance.CurLanguage == DHLocalization.LanguageIndex.ChineseSimplified)
+        if (m_dailyRewardBoard == transBoard && GameEnviroment.Instance.CurLanguage == Language.ChineseSimplified)
         {
             m_dailyRewardBoard.gameObject.SetActive(collectable);
         }
@@ -619,7 +618,7 @@ public class BirzzleHudManager : HudManager
     /// </summary>
     void RefreshDailyRewardBtn2()
     {
-        if (GameEnviroment.Instance.CurLanguage != DHLocalization.LanguageIndex.ChineseSimplified)
+        if (GameEnviroment.Instance.CurLanguage != Language.ChineseSimplified)
         {
             m_dailyRewardBtn2.gameObject.SetActive(false);
         }

@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Linq;
 using Spine;
 using Object = UnityEngine.Object;
+using Spine.Unity;
 
 
 public class GameHeadNormalCharacter

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using LS_Classes;
 
 /// <summary>
 /// Static helpers shared by the board logic; most read GameLogic.Singleton and GlobalVars, so they

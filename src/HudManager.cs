@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GameAnalyticsSDK;
 using GameAnalyticsSDK.Wrapper;
-using Kii;
 using LitJson;
 using UnityEngine;
 using Object = UnityEngine.Object;

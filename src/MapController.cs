@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using HedgehogTeam.EasyTouch;
-using Kii;
 using UnityEngine;
 
 public class MapController
@@ -35,6 +34,8 @@ public class MapController
         MoveToPortal,
         StartMapFtue,
         FlyBird,
+        MoveToBeginning,
+        OpenNewSatge,
     }
     MoveFlow m_moveToType = MoveFlow.None;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using EZFramework;
 
 /// <summary>
 /// Pooled floating score number. As a struct, copies do not share startTime, so it must be changed

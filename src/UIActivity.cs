@@ -210,7 +210,7 @@ public class UIActivity : UIWindow
         }
         var data = m_openedActivity[index];
 
-        if(data.iconType == ActivityManager.ActivityIconType.LOCAL)
+        if(data.iconType == ActivityManager.IconType.SPRITE)
         {
             netTexture.gameObject.SetActive(false);
 			emptySprite.gameObject.SetActive (false);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using com.Fenlato.BaseApplicationLib;
 using UnityEngine;
 
 /// <summary>

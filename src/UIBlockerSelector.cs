@@ -1,4 +1,3 @@
-using com.Fenlato.BaseApplicationLib;
 using GameAnalyticsSDK.Wrapper;
 using System;
 using UnityEngine;

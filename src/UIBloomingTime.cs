@@ -1,5 +1,4 @@
 using UnityEngine;
-using com.Fenlato.BaseApplicationLib;
 
 /// <summary>
 /// Combo banner: below 6 shows the "Excellent4" art, 6 to 7 the "Excellent6" art and 8 or more the

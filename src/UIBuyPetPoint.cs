@@ -1,4 +1,3 @@
-using com.Fenlato.BaseApplicationLib;
 using UnityEngine;
 
 /// <summary>
@@ -55,7 +54,7 @@ public class UIBuyPetPoint : UIWindow
         }
         else
         {
-            if (GameEnviroment.Instance.CurLanguage == GameEnviroment.GameEnviromentLanguage.JSON)
+            if (GameEnviroment.Instance.CurLanguage == Language.JSON)
             {
                 // For this language setting, the no-coins dialog gets OnConfirmClicked as its
                 // retry action, so the purchase can run again once coins are added.

@@ -108,7 +108,7 @@ public class UIBuyPetPosition : UIWindow
         {
             AudioController.Play("Button");
             PaymentManager.GetInstance().CartType = "UIChallenge";
-            if (GameEnviroment.Instance.CurLanguage == GameEnviroment.Language.Chinese)
+            if (GameEnviroment.Instance.CurLanguage == Language.Chinese)
             {
                 // Passes this method as the retry callback, so the purchase is tried again after
                 // coins are bought.

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BaseCommon;
 using CodeStage.AntiCheat.ObscuredTypes;
-using Common.ResMgr;
 using UnityEngine;
-using PureMVC.Patterns;
 
 
 /// <summary>

@@ -1,9 +1,6 @@
-using BaseCommon;
 using CodeStage.AntiCheat.ObscuredTypes;
 using GameAnalyticsSDK.Wrapper;
-using Common.ResMgr;
 using UnityEngine;
-using PureMVC.Patterns;
 
 /// <summary>
 /// Challenge notice popup, destroyed once its hide effect ends.

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BaseCommon;
 using CodeStage.AntiCheat.ObscuredTypes;
-using Common.ResMgr;
 using UnityEngine;
-using PureMVC.Patterns;
-using UnityEngine.UI;
 
 /// <summary>
 /// Picker for which pet fills one challenge slot. SetIndex chooses the slot before showing.

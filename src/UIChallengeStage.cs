@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+using Spine.Unity;
 public class UIChallengeStage : UIWindow
 {
     private bool m_bWin;

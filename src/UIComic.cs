@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using Spine.Unity;
 
 /// <summary>
 /// Skippable Spine intro shown before the first stage; finishing or skipping enters stage 1.

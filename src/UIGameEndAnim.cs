@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using Spine.Unity;
 
 /// <summary>
 /// Victory screen: gift stages show the bear with its fruit animations, all other stages show the

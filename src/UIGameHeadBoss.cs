@@ -5,7 +5,8 @@ using System.Collections.Generic;
 using Random = System.Random;
 using Object = UnityEngine.Object;
 using System.Linq;
-using GameHead;
+using static GameHead;
+using Spine.Unity;
 
 /// <summary>
 /// Boss header: health bar and percentage, Spine animation state chain driven by animation events,

@@ -1,10 +1,9 @@
-using Facebook.Unity;
 using Newtonsoft.Json;
-using PDNetwork;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using Spine.Unity;
 
 /// <summary>
 /// Header for fish-collecting stages: a Spine cat reacts to collections and idles, and a goal

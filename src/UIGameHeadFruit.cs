@@ -1,10 +1,8 @@
-using Ball;
-using Facebook.Unity;
 using Newtonsoft.Json;
-using PDNetwork;
 using System;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using Spine.Unity;
 
 /// <summary>
 /// Header for gift or fruit stages: a Spine bear walks in from the right, reacts to collections and

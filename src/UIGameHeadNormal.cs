@@ -445,7 +445,7 @@ public class UIGameHeadNormal : GameHead.UIGameHead, IGameHeadNormal
             target.trans.LocalPositionY(posOrDer[emptyindex].y);
             // Only a character that has never entered starts off-screen, 200 units right of half
             // the screen width; others walk from where they are.
-            if (target.state == GameHeadNormalCharacter.UICharacterState.Idle)
+            if (target.state == GameHeadNormalCharacter.UICharacterState.None)
             {
                 target.trans.LocalPositionX(BaseApplication.BaseSingleton.Width/2 + 200);
             }
@@ -469,7 +469,7 @@ public class UIGameHeadNormal : GameHead.UIGameHead, IGameHeadNormal
         {
             GameHeadNormalCollectTarget target = m_uiCollectTargets[endata.CollectIndex];
 
-            if (target.state == GameHeadNormalCharacter.UICharacterState.Idle)
+            if (target.state == GameHeadNormalCharacter.UICharacterState.None)
             {
                 target.trans.gameObject.SetActive(true);
                 target.trans.LocalPositionX(BaseApplication.BaseSingleton.Width/2 + 200);

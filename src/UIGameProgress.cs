@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using GameAnalyticsSDK.Wrapper;
 using UnityEngine;
+using Spine.Unity;
 
 public class UIGameProgress : UIWindow, IGameProgress
 {

@@ -1,7 +1,7 @@
-using AssemblyCSharp;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Spine.Unity;
 
 /// <summary>
 /// Login window for the game camera. Play, social login and store buttons stay hidden until the

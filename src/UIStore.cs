@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using LitJson;
-using Stores;
 using UnityEngine;
-using Calrofen;
-using Util;
 
 
     public class UIStore : UIWindow

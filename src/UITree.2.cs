@@ -1,4 +1,3 @@
-using DataCollect;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
@@ -88,7 +87,7 @@ public class UITreeRebirth : UIWindow
 
     static public void SetFunctionIcon(UISprite iconItem, UISprite iconFunction, TreeManager.TreeFunction treeFunction)
     {
-        if (treeFunction.type == TreeManager.TreeFunctionType.GetItem || treeFunction.type == TreeManager.TreeFunctionType.None)
+        if (treeFunction.type == TreeManager.TreeFunctionType.GetItem || treeFunction.type == TreeManager.TreeFunctionType.WateringChance)
         {
             iconItem.gameObject.SetActive(true);
             iconFunction.gameObject.SetActive(false);
@@ -129,7 +128,7 @@ public class UITreeRebirth : UIWindow
 
             // Only for this language does the no-coin popup offer a retry through the same
             // handler. Every other language goes to the coin store.
-            if(GameEnviroment.Instance.CurLanguage == SystemLanguage.Afrikaans)
+            if(GameEnviroment.Instance.CurLanguage == Language.Afrikaans)
             {
                 // The retry passes OnRebirth, which uses m_layer and m_leaf, so those fields must
                 // not change while the popup is open.
@@ -307,7 +306,7 @@ public class UITreeWatering : UIWindow
         {
             LoginState.Instance.ClosePopUpWindow(true, false);
 
-            if (GameEnviroment.Instance.CurLanguage == SystemLanguage.Afrikaans)
+            if (GameEnviroment.Instance.CurLanguage == Language.Afrikaans)
             {
                 // Retry passes this handler again, so a purchase made from the popup starts the
                 // game at once.
