@@ -1,6 +1,6 @@
-using Spine.Unity;
 #define USEEASYTOUCH
 
+using Spine.Unity;
 using UnityEngine;
 using System.Collections.Generic;
 using Newtonsoft.Json;
