@@ -1,6 +1,7 @@
 using UnityEngine;
 using Spine.Unity;
 using Spine;
+using Animation = UnityEngine.Animation;
 
 /// <summary>
 /// One-time tutorial animation: a hat flies in, the bird drops onto the block at (3,4), then the

@@ -1,5 +1,6 @@
 using UnityEngine;
 using Spine;
+using Animation = UnityEngine.Animation;
 using System;
 using System.Collections.Generic;
 using Random = System.Random;

@@ -1,0 +1,74 @@
+// Stands in for the Unity engine: Resources.Load (shipped data as TextAsset, else a blank placeholder prefab).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        private static readonly string[] s_textExtensions = { ".txt", ".json", ".bytes", ".csv", ".xml" };
+
+        private static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
+
+        /// <summary>
+        /// The asset at path under Resources/: a TextAsset when Resources/path.(txt|json|bytes|csv|xml)
+        /// is shipped beside the program; else a blank placeholder prefab named after the path's last
+        /// part, no part of the scene (Instantiate puts a copy in it). Each path loads once.
+        /// </summary>
+        public static Object Load(string path)
+        {
+            Object asset;
+            if (s_cache.TryGetValue(path, out asset) && asset != null)
+            {
+                return asset;
+            }
+            string name = path.Substring(path.LastIndexOf('/') + 1);
+            string file = Path.Combine(AppContext.BaseDirectory, "Resources", path);
+            foreach (string extension in s_textExtensions)
+            {
+                if (File.Exists(file + extension))
+                {
+                    asset = new TextAsset(File.ReadAllBytes(file + extension));
+                    asset.name = name;
+                    break;
+                }
+            }
+            if (asset == null)
+            {
+                GameObject prefab = new GameObject(name, true, true);
+                prefab.m_asset = true;
+                asset = prefab;
+            }
+            s_cache[path] = asset;
+            return asset;
+        }
+
+        internal static void Reset()
+        {
+            s_cache.Clear();
+        }
+    }
+
+    public class TextAsset : Object
+    {
+        private readonly byte[] m_bytes;
+
+        internal TextAsset(byte[] bytes)
+        {
+            m_bytes = bytes;
+        }
+
+        public byte[] bytes
+        {
+            get { return m_bytes; }
+        }
+
+        /// <summary>The bytes read as UTF-8 (a byte order mark is dropped).</summary>
+        public string text
+        {
+            get { return new StreamReader(new MemoryStream(m_bytes), Encoding.UTF8, true).ReadToEnd(); }
+        }
+    }
+}
