@@ -312,7 +312,7 @@ public class UIChangeName : UIWindow
 			return false;
         }
         // 非法
-        if (!FilterWord.Instance.IsIllegal(m_nameTxt.value))
+        if (FilterWord.Instance.IsIllegal(m_nameTxt.value))
         {
 			m_nameTxt.value = string.Empty;
 			m_messageLabel.text = Localization.Get("ChangeNameForbid");

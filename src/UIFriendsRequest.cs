@@ -18,6 +18,14 @@ public class UIFriendsRequest : UIWindow
     List<Transform> m_listTrans = new List<Transform>();
     List<CloudFriendData> m_listFriendData;
     int m_type = 0; 
+
+    /// <summary>
+    /// Values of m_type: 0 asks friends for hearts, UnLockBomber asks them to help open a blocker.
+    /// </summary>
+    public static class FriendsRequestType
+    {
+        public const int UnLockBomber = 1;
+    }
     public override void OnCreate()
     {
         base.OnCreate();
