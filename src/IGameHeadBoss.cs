@@ -1,0 +1,9 @@
+/// <summary>
+/// Head panel of a boss stage, as GameHead drives it.
+/// </summary>
+public interface IGameHeadBoss
+{
+    GameHead.UIGameHead GetUIWindow();
+
+    void HideSkillImg();
+}
