@@ -1,0 +1,8 @@
+/// <summary>
+/// Whether a piece may move: a piece under a cage is Locked.
+/// </summary>
+public enum BlockState
+{
+    Normal,
+    Locked,
+}
