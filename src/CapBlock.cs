@@ -21,7 +21,8 @@ public class CapBlock
     {
         get
         {
-            if (s_capInstance == null)
+            // Found again when the scene it came from is gone.
+            if (s_capInstance == null || s_capInstance.m_blockTransform == null)
             {
                 Transform template = GameState.Instance.GameArea.transform.FindChild("CapsPool/CapInstance");
                 template.gameObject.SetActive(false);

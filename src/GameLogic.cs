@@ -278,7 +278,7 @@ public class GameLogic : MonoBehaviour
         GameHead.Instance.ShowWindow();
         GameHead.Instance.FlyTarget();
         UIGameHeadNormal normalHead = GameHead.Instance.Normal as UIGameHeadNormal;
-        if (normalHead != null && PlayingStageData.GetStageType() == StageType.Normal)
+        if (normalHead != null && PlayingStageData.GetStageType() == StageType.Normal && PlayingStageData.CollectTargets.Count > 0)
         {
             normalHead.LoadCharacter();
             normalHead.StartMoveCharacter();
@@ -398,7 +398,7 @@ public class GameLogic : MonoBehaviour
     /// </summary>
     public void EndGameCannotResort()
     {
-        UIWindowManager.Singleton.GetUIWindow<UIGameEndSpecial>().HideWindow(true);
+        GameState.Instance.ClosePopUpWindow(true, false);
         ChangeGameFailedState(m_failReason);
         Timer.AddDelayFunc(FailWindowTime, () =>
         {
@@ -1020,8 +1020,25 @@ public class GameLogic : MonoBehaviour
         return false;
     }
 
+    /// <summary>
+    /// A logic whose object is gone (its scene was dropped) stops listening to the gestures.
+    /// </summary>
+    private bool IsGone()
+    {
+        if (this != null)
+        {
+            return false;
+        }
+        UnbindInput();
+        return true;
+    }
+
     private void OnTap(Gesture gesture)
     {
+        if (IsGone())
+        {
+            return;
+        }
         Position pos;
         if (!IsMoveAble(false) || !GetTouchedCell(gesture, out pos))
         {
@@ -1052,6 +1069,10 @@ public class GameLogic : MonoBehaviour
 
     private void OnSwipeStart(Gesture gesture)
     {
+        if (IsGone())
+        {
+            return;
+        }
         m_swipeHandled = false;
         m_swipeDelta = Vector2.zero;
         if (!GetTouchedCell(gesture, out m_swipeStart))
@@ -1066,6 +1087,10 @@ public class GameLogic : MonoBehaviour
     /// </summary>
     private void OnSwipe(Gesture gesture)
     {
+        if (IsGone())
+        {
+            return;
+        }
         if (m_swipeHandled || !m_swipeStart.IsAvailable())
         {
             return;
@@ -1701,16 +1726,26 @@ public class GameLogic : MonoBehaviour
         }
         if (direct != null)
         {
-            m_eating.AddRange(direct);
+            for (int i = 0; i < direct.Count; i++)
+            {
+                // Fruit leaves the board at once instead of shrinking away.
+                m_blocks[direct[i].x, direct[i].y].PlayEatEffectImmediately = true;
+                m_eating.Add(direct[i]);
+            }
         }
 
+        m_eatDuration = 0;
         for (int i = 0; i < m_eating.Count; i++)
         {
+            CapBlock block = m_blocks[m_eating[i].x, m_eating[i].y];
+            if (!block.PlayEatEffectImmediately)
+            {
+                m_eatDuration = Mathf.Max(m_eatDuration, block.EatDuration);
+            }
             ApplyEat(m_eating[i]);
         }
         ShowRoundResult();
 
-        m_eatDuration = CapsConfig.Instance.EatTime;
         m_phaseTime = m_eatDuration;
         m_phase = Phase.Eat;
     }
@@ -2745,7 +2780,7 @@ public class GameLogic : MonoBehaviour
     {
         m_failReason = reason;
         m_phase = Phase.WaitEnd;
-        UIWindowManager.Singleton.GetUIWindow<UIGameEndSpecial>().ShowWindow();
+        GameState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIGameEndSpecial>());
     }
 
     /// <summary>
@@ -3186,7 +3221,9 @@ public class GameLogic : MonoBehaviour
                 float shrink = m_eatDuration > 0 ? Mathf.Clamp01(m_phaseTime / m_eatDuration) : 0f;
                 for (int i = 0; i < m_eating.Count; i++)
                 {
-                    m_blocks[m_eating[i].x, m_eating[i].y].SetScale(new Vector3(shrink, shrink, 1f));
+                    CapBlock eaten = m_blocks[m_eating[i].x, m_eating[i].y];
+                    float scale = eaten.PlayEatEffectImmediately ? 0f : shrink;
+                    eaten.SetScale(new Vector3(scale, scale, 1f));
                 }
                 if (m_phaseTime <= 0)
                 {
