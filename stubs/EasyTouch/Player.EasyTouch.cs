@@ -20,7 +20,7 @@ namespace UnityEngine
                 return false;
             }
             LastTapped = target;
-            EasyTouch.Tap(ScreenMiddle());
+            Deliver(() => EasyTouch.Tap(ScreenMiddle()));
             return true;
         }
 
@@ -54,7 +54,7 @@ namespace UnityEngine
                 return false;
             }
             LastTapped = target;
-            EasyTouch.Swipe(ScreenMiddle(), move);
+            Deliver(() => EasyTouch.Swipe(ScreenMiddle(), move));
             return true;
         }
 

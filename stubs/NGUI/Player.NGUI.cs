@@ -26,12 +26,12 @@ namespace UnityEngine
                 {
                     return false;
                 }
-                button.RunOnClick();
+                Deliver(button.RunOnClick);
             }
             UIEventListener listener = NGUITools.Find<UIEventListener>(go.transform);
             if (listener != null && listener.onClick != null)
             {
-                listener.onClick(go);
+                Deliver(() => listener.onClick(go));
             }
             go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
             return true;
@@ -52,7 +52,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            input.value = text;
+            Deliver(() => input.value = text);
             return true;
         }
 

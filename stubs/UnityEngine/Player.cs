@@ -1,4 +1,5 @@
 // Stands in for the Unity engine's player loop: runs frames over the scene, finds objects by path, resets for tests.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -20,6 +21,21 @@ namespace UnityEngine
 
         /// <summary>The object the last tap pointed at; Physics.Raycast hits its collider.</summary>
         public static GameObject LastTapped { get; set; }
+
+        /// <summary>
+        /// Runs an input's handlers as the engine does: an exception in them is logged and play goes on.
+        /// </summary>
+        internal static void Deliver(Action handlers)
+        {
+            try
+            {
+                handlers();
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
+            }
+        }
 
         /// <summary>The live scene objects that have no parent (loaded prefabs are no part of the scene).</summary>
         public static IEnumerable<GameObject> Roots

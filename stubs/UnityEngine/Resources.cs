@@ -16,6 +16,9 @@ namespace UnityEngine
         /// The asset at path under Resources/: a TextAsset when Resources/path.(txt|json|bytes|csv|xml)
         /// is shipped beside the program; else a blank placeholder prefab named after the path's last
         /// part, no part of the scene (Instantiate puts a copy in it). Each path loads once.
+        /// A view the game needs is shipped as Resources/path.prefab: one line a child, its path and
+        /// then the names of the engine or NGUI components it carries ("StageButtons/Stage1 BoxCollider"),
+        /// made in that order on the placeholder.
         /// </summary>
         public static Object Load(string path)
         {
@@ -39,10 +42,32 @@ namespace UnityEngine
             {
                 GameObject prefab = new GameObject(name, true, true);
                 prefab.m_asset = true;
+                if (File.Exists(file + ".prefab"))
+                {
+                    BuildView(prefab, File.ReadAllLines(file + ".prefab"));
+                }
                 asset = prefab;
             }
             s_cache[path] = asset;
             return asset;
+        }
+
+        private static void BuildView(GameObject prefab, string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                string[] parts = line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length == 0 || parts[0].StartsWith("//"))
+                {
+                    continue;
+                }
+                GameObject child = prefab.transform.Find(parts[0]).gameObject;
+                for (int i = 1; i < parts.Length; i++)
+                {
+                    Type type = typeof(Resources).Assembly.GetType("UnityEngine." + parts[i]) ?? typeof(Resources).Assembly.GetType(parts[i], true);
+                    child.AddComponent(type);
+                }
+            }
         }
 
         internal static void Reset()

@@ -43,8 +43,15 @@ namespace UnityEngine
             get { return m_children.Count; }
         }
 
+        /// <summary>
+        /// The child at index; under a placeholder, blank children are made up to a missing index.
+        /// </summary>
         public Transform GetChild(int index)
         {
+            while (gameObject.m_placeholder && index >= m_children.Count)
+            {
+                MakeChild("Child" + m_children.Count);
+            }
             return m_children[index];
         }
 
