@@ -1,0 +1,55 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// One run of the game as a player starts it: the host program in its own process, with its own
+/// save folder, fed commands on standard input. What it printed and what it saved are read back.
+/// </summary>
+public class GameRun : IDisposable
+{
+    public readonly string SaveDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+    public string Play(params string[] commands)
+    {
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"");
+        start.RedirectStandardInput = true;
+        start.RedirectStandardOutput = true;
+        start.RedirectStandardError = true;
+        start.Environment["GAME_DATA_DIR"] = SaveDir;
+        using (Process process = Process.Start(start))
+        {
+            process.ErrorDataReceived += (sender, e) => { };
+            process.BeginErrorReadLine();
+            process.StandardInput.WriteLine(string.Join("\n", commands));
+            process.StandardInput.Close();
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output;
+        }
+    }
+
+    /// <summary>An int the game saved, or null.</summary>
+    public int? SavedInt(string key)
+    {
+        JObject prefs = JObject.Parse(File.ReadAllText(Path.Combine(SaveDir, "PlayerPrefs.json")));
+        JToken value = prefs["Ints"][key];
+        return value == null ? (int?)null : (int)value;
+    }
+
+    public string SavedString(string key)
+    {
+        JObject prefs = JObject.Parse(File.ReadAllText(Path.Combine(SaveDir, "PlayerPrefs.json")));
+        JToken value = prefs["Strings"] == null ? null : prefs["Strings"][key];
+        return value == null ? null : (string)value;
+    }
+
+    public void Dispose()
+    {
+        if (Directory.Exists(SaveDir))
+        {
+            Directory.Delete(SaveDir, true);
+        }
+    }
+}
