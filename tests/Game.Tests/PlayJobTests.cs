@@ -1,0 +1,101 @@
+using Xunit;
+
+/// <summary>
+/// The player's jobs, each through the game's own start (the host) and its input commands.
+/// </summary>
+public class PlayJobTests
+{
+    static readonly string[] WinFirstStage =
+    {
+        "frames 150", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300",
+    };
+
+    /// <summary>Swipes that keep stage 2 going without reaching its targets until its 15 steps run out.</summary>
+    static readonly string[] SpendStageTwoSteps =
+    {
+        "swipe Block(3,1) down", "swipe Block(4,1) down", "swipe Block(2,0) down", "swipe Block(4,0) down",
+        "swipe Block(0,0) down", "swipe Block(2,0) right", "swipe Block(1,0) down", "swipe Block(3,0) down",
+        "swipe Block(1,0) right", "swipe Block(1,0) down", "swipe Block(0,0) down", "swipe Block(6,0) down",
+        "swipe Block(3,0) right", "swipe Block(1,0) right", "swipe Block(1,0) down",
+    };
+
+    static string[] Join(params object[] parts)
+    {
+        System.Collections.Generic.List<string> all = new System.Collections.Generic.List<string>();
+        foreach (object part in parts)
+        {
+            if (part is string[] many)
+            {
+                foreach (string one in many)
+                {
+                    all.Add(one);
+                    if (one.StartsWith("swipe"))
+                    {
+                        all.Add("frames 80");
+                    }
+                }
+            }
+            else
+            {
+                all.Add((string)part);
+            }
+        }
+        return all.ToArray();
+    }
+
+    [Fact]
+    public void FreshStartLoadsIntoTheFirstStage()
+    {
+        using (GameRun run = new GameRun())
+        {
+            string screen = run.Play("frames 150", "screen");
+            Assert.Contains("UIGameProgress", screen);
+            Assert.Contains("label MoveStep: 10", screen);
+            Assert.Equal(4, run.SavedInt("HeartCount"));
+        }
+    }
+
+    [Fact]
+    public void WinningAStageSavesItsStarsAndOpensTheNextFromTheMap()
+    {
+        using (GameRun run = new GameRun())
+        {
+            string screen = run.Play(Join(WinFirstStage, "screen", "click UIFTUE/NextBtn", "frames 50", "screen"));
+            Assert.Contains("UIHud/StoreBtn2", screen);
+            Assert.Contains("label LevelNumber: Level 2", screen);
+            Assert.StartsWith("3,0,", run.SavedString("StageStars"));
+            Assert.NotEqual("0", run.SavedString("StageScores").Split(',')[0]);
+        }
+    }
+
+    [Fact]
+    public void ReturningPlayerGoesFromLoginToTheMapAndIntoAStage()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.Play(WinFirstStage);
+            string login = run.Play("frames 200", "screen");
+            Assert.Contains("UILogin", login);
+            Assert.Contains("button PlayBtn", login);
+            string map = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "screen",
+                "tap StageButtons/Stage2", "frames 60", "screen", "click UIStageInfo/PlayBtn", "frames 150", "screen");
+            Assert.Contains("UIHud/StoreBtn2", map);
+            Assert.Contains("label LevelNumber: Level 2", map);
+            Assert.Contains("label MoveStep: 15", map);
+        }
+    }
+
+    [Fact]
+    public void RunningOutOfStepsLosesTheStage()
+    {
+        using (GameRun run = new GameRun())
+        {
+            string screen = run.Play(Join(WinFirstStage, "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn",
+                "frames 150", SpendStageTwoSteps, "frames 100", "screen"));
+            Assert.Contains("UIGameEnd", screen);
+            Assert.Contains("label MoveStep: 0", screen);
+            Assert.Contains("button GiveUpBtn", screen);
+            Assert.StartsWith("3,0,", run.SavedString("StageStars"));
+        }
+    }
+}
