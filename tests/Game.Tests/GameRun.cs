@@ -45,6 +45,15 @@ public class GameRun : IDisposable
         return value == null ? null : (string)value;
     }
 
+    /// <summary>Changes the save between runs, as time passing or an earlier session would have left it.</summary>
+    public void Save(string section, string key, JToken value)
+    {
+        string file = Path.Combine(SaveDir, "PlayerPrefs.json");
+        JObject prefs = JObject.Parse(File.ReadAllText(file));
+        prefs[section][key] = value;
+        File.WriteAllText(file, prefs.ToString());
+    }
+
     public void Dispose()
     {
         if (Directory.Exists(SaveDir))
