@@ -14,7 +14,7 @@ public class BirzzleMapUI : MapUI
         if (FtueManager.Instance != null &&
             !FtueManager.Instance.HasFtue() &&
             GlobalVars.InMapNeedPopWindowQueue.Count > 0 &&
-            moveToType == MapController.MoveFlow.MoveToBeginning &&
+            moveToType == MapController.MoveFlow.None &&
             LoginState.Instance.GetPopUpWindow() == null)
         {
             LoginState.Instance.PopUpWindow(GlobalVars.InMapNeedPopWindowQueue.Dequeue());

@@ -34,8 +34,6 @@ public class MapController
         MoveToPortal,
         StartMapFtue,
         FlyBird,
-        MoveToBeginning,
-        OpenNewSatge,
     }
     MoveFlow m_moveToType = MoveFlow.None;
 

@@ -137,7 +137,7 @@ public bool UpdateBlocker()
 		if (FtueManager.Instance != null && !FtueManager.Instance.HasFtue())
 		{
 			//the logic for map
-			if(GlobalVars.InMapNeedPopWindowQueue.Count > 0 && moveToType == MapController.MoveFlow.OpenNewSatge && LoginState.Instance.GetPopUpWindow() == null)
+			if(GlobalVars.InMapNeedPopWindowQueue.Count > 0 && moveToType == MapController.MoveFlow.None && LoginState.Instance.GetPopUpWindow() == null)
 			{
 				    LoginState.Instance.PopUpWindow(GlobalVars.InMapNeedPopWindowQueue.Dequeue());
 				return;
