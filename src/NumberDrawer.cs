@@ -37,13 +37,18 @@ public class NumberDrawer : MonoBehaviour
     }
 
     /// <summary>
-    /// Rolls from the number shown to number over duration seconds; 0 shows it at once.
+    /// Rolls from the number shown to number over duration seconds; 0 shows it at once. Asking
+    /// again for the number it is rolling to lets the roll go on (the HUD asks every frame).
     /// </summary>
     public void SetNumber(int number, float duration = 0.5f)
     {
         if (duration <= 0f || number == m_number)
         {
             SetNumberRapid(number);
+            return;
+        }
+        if (m_rolling && number == m_rollTo)
+        {
             return;
         }
         m_rolling = true;
