@@ -174,8 +174,10 @@ public class UIChallengePet : UIWindow
     {
         base.OnShow();
         RefreshSelectPetPanel();
-        // The first pet is preselected. This indexes an empty list when the player has no pets
-        // allowed in challenges.
-        OnPetClick(0);
+        // The first pet is preselected, when the player has a pet allowed in challenges.
+        if (m_petList.Count > 0)
+        {
+            OnPetClick(0);
+        }
     }
 }

@@ -847,7 +847,7 @@ public class ChallengeManager
   public static int[] CanGetChallengeRewardLevelToday;
   private static List<int> m_challengeStageCache = new List<int>();
 
-  public static List<CloudRoom> ChallengeRooms;
+  public static List<CloudRoom> ChallengeRooms = new List<CloudRoom>();
   public static List<CloudCommentData> Comments = new List<CloudCommentData>();
 
   public static int GetChallengStage(bool isStart = false)
