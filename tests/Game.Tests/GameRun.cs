@@ -11,6 +11,20 @@ public class GameRun : IDisposable
 {
     public readonly string SaveDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 
+    public GameRun()
+    {
+    }
+
+    /// <summary>A run that goes on from another run's save.</summary>
+    public GameRun(GameRun from)
+    {
+        Directory.CreateDirectory(SaveDir);
+        foreach (string file in Directory.GetFiles(from.SaveDir))
+        {
+            File.Copy(file, Path.Combine(SaveDir, Path.GetFileName(file)));
+        }
+    }
+
     public string Play(params string[] commands)
     {
         ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "Host.dll") + "\"");
