@@ -111,6 +111,8 @@ public class GameLogic : MonoBehaviour
     private bool m_stepPending;
     private bool m_growBlockHit;
     private bool m_bossSkillPending;
+    /// <summary>Set once this play of the stage was offered five free steps (UIFreeAddStep).</summary>
+    private bool m_freeStepsOffered;
     private bool m_inputBound;
 
     private Position m_swapA = Position.UnAvailablePos;
@@ -243,6 +245,7 @@ public class GameLogic : MonoBehaviour
         m_stepPending = false;
         m_growBlockHit = false;
         m_bossSkillPending = false;
+        m_freeStepsOffered = false;
         m_paused = false;
         m_failReason = TGameFailReason.None;
         m_gameFlow = TGameFlow.EGameState_Playing;
@@ -374,11 +377,12 @@ public class GameLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// The stage is lost for good: the head plays its failed animation and the board takes no more
-    /// input.
+    /// The stage is lost for good: its popups (the end-of-steps window) close, the head plays its
+    /// failed animation and the board takes no more input.
     /// </summary>
     public void ChangeGameFailedState(TGameFailReason reason)
     {
+        GameState.Instance.ClosePopUpWindow(true, true);
         m_failReason = reason;
         m_phase = Phase.End;
         UnbindInput();
@@ -2750,6 +2754,15 @@ public class GameLogic : MonoBehaviour
             }
             Deselect();
             m_phase = Phase.WaitEnd;
+            // On the configured stage, the first time the steps run out in a play the five steps
+            // are offered free; later the game-end window sells them.
+            if (m_failReason == TGameFailReason.StepLimit && GlobalVars.CurAppFlow == TAppFlow.GameMode_Normal
+                && GlobalVars.CurStageNum == CustomConfig.Add5StepStageNum && !m_freeStepsOffered)
+            {
+                m_freeStepsOffered = true;
+                GameState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIFreeAddStep>());
+                return;
+            }
             GameState.Instance.PopUpGameEndUI();
             return;
         }

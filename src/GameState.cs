@@ -48,9 +48,15 @@ public class GameState : State
         PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIGetItem>());
     }
 
+    /// <summary>
+    /// The stage ran out of steps (or a time bomb went off): the window offers the continue option
+    /// for the fail reason GameLogic set.
+    /// </summary>
     public void PopUpGameEndUI()
     {
-        PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIGameEnd>());
+        UIGameEnd window = UIWindowManager.Singleton.GetUIWindow<UIGameEnd>();
+        window.RefreshBoard();
+        PopUpWindow(window);
     }
 
     /// <summary>
