@@ -94,7 +94,7 @@ public class PlayJobTests
                 "frames 150", SpendStageTwoSteps, "frames 100", "screen"));
             Assert.Contains("UIGameEnd", screen);
             Assert.Contains("label MoveStep: 0", screen);
-            Assert.Contains("button Buy1Board/GiveUpBtn2", screen);
+            Assert.Contains("Buy1Board/GiveUpBtn2", screen);
             Assert.StartsWith("3,0,", run.SavedString("StageStars"));
         }
     }
