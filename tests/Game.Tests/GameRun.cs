@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Newtonsoft.Json.Linq;
@@ -42,6 +43,27 @@ public class GameRun : IDisposable
             process.WaitForExit();
             return output;
         }
+    }
+
+    /// <summary>
+    /// Commands from single commands and lists of them; each swipe is followed by the 80 frames a
+    /// move takes to settle.
+    /// </summary>
+    public static string[] Script(params object[] parts)
+    {
+        List<string> all = new List<string>();
+        foreach (object part in parts)
+        {
+            foreach (string one in part as string[] ?? new string[] { (string)part })
+            {
+                all.Add(one);
+                if (one.StartsWith("swipe"))
+                {
+                    all.Add("frames 80");
+                }
+            }
+        }
+        return all.ToArray();
     }
 
     /// <summary>An int the game saved, or null.</summary>

@@ -19,30 +19,6 @@ public class PlayJobTests
         "swipe Block(3,0) right", "swipe Block(1,0) right", "swipe Block(1,0) down",
     };
 
-    static string[] Join(params object[] parts)
-    {
-        System.Collections.Generic.List<string> all = new System.Collections.Generic.List<string>();
-        foreach (object part in parts)
-        {
-            if (part is string[] many)
-            {
-                foreach (string one in many)
-                {
-                    all.Add(one);
-                    if (one.StartsWith("swipe"))
-                    {
-                        all.Add("frames 80");
-                    }
-                }
-            }
-            else
-            {
-                all.Add((string)part);
-            }
-        }
-        return all.ToArray();
-    }
-
     [Fact]
     public void FreshStartLoadsIntoTheFirstStage()
     {
@@ -60,7 +36,7 @@ public class PlayJobTests
     {
         using (GameRun run = new GameRun())
         {
-            string screen = run.Play(Join(WinFirstStage, "screen", "click UIFTUE/NextBtn", "frames 50", "screen"));
+            string screen = run.Play(GameRun.Script(WinFirstStage, "screen", "click UIFTUE/NextBtn", "frames 50", "screen"));
             Assert.Contains("UIHud/StoreBtn2", screen);
             Assert.Contains("label LevelNumber: Level 2", screen);
             Assert.StartsWith("3,0,", run.SavedString("StageStars"));
@@ -90,7 +66,7 @@ public class PlayJobTests
     {
         using (GameRun run = new GameRun())
         {
-            string screen = run.Play(Join(WinFirstStage, "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn",
+            string screen = run.Play(GameRun.Script(WinFirstStage, "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn",
                 "frames 150", SpendStageTwoSteps, "frames 100", "screen"));
             Assert.Contains("UIGameEnd", screen);
             Assert.Contains("label MoveStep: 0", screen);

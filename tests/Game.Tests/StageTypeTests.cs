@@ -1,0 +1,82 @@
+using System;
+using Xunit;
+
+/// <summary>
+/// A player who has won stages 1 to 4 (normal, normal, fish, gift) and taken the gift stage's coins,
+/// with the boss stage's info open.
+/// </summary>
+public class PlayerAtTheBossStage : IDisposable
+{
+    public readonly GameRun Run = new GameRun();
+    public readonly string Output;
+
+    public PlayerAtTheBossStage()
+    {
+        Output = Run.Play(GameRun.Script(
+            "frames 150", "swipe Block(3,0) left", "swipe Block(6,5) down", "frames 300",
+            "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn", "frames 150",
+            "swipe Block(3,4) right", "swipe Block(6,4) right", "swipe Block(4,0) down", "frames 400",
+            "click UIStageInfo/PlayBtn", "frames 150", "screen",
+            "swipe Block(4,3) right", "swipe Block(1,4) right", "swipe Block(2,5) down", "frames 400",
+            "click UIStageInfo/PlayBtn", "frames 150", "screen",
+            "swipe Block(5,4) down", "swipe Block(0,1) down", "swipe Block(4,5) right", "swipe Block(5,1) right",
+            "swipe Block(5,5) right", "swipe Block(0,3) down", "swipe Block(3,4) down", "swipe Block(4,2) right",
+            "frames 400", "screen", "click UIUnlockItem/OKBtn", "frames 100"));
+    }
+
+    public void Dispose()
+    {
+        Run.Dispose();
+    }
+}
+
+/// <summary>The stage types: each plays with its own head and target, and is won by reaching it.</summary>
+public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
+{
+    readonly PlayerAtTheBossStage m_player;
+
+    public StageTypeTests(PlayerAtTheBossStage player)
+    {
+        m_player = player;
+    }
+
+    [Fact]
+    public void FishAndGiftStagesAreWonByCollectingTheirTargets()
+    {
+        Assert.Contains("label Fish/CollectFish: 2", m_player.Output);
+        Assert.Contains("label Table/Gift/CollectGift: 3", m_player.Output);
+        Assert.Contains("UIUnlockItem", m_player.Output);
+        Assert.StartsWith("3,3,3,3,0,", m_player.Run.SavedString("StageStars"));
+    }
+
+    [Fact]
+    public void BossStageIsWonByBringingTheBossDown()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            string screen = run.Play(GameRun.Script("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
+                "click UIStageInfo/PlayBtn", "frames 150", "screen",
+                "swipe Block(5,6) down", "swipe Block(6,5) down", "swipe Block(0,3) right", "swipe Block(1,5) right",
+                "swipe Block(1,6) right", "swipe Block(2,5) right", "swipe Block(5,2) down", "frames 400"));
+            Assert.Contains("HpPercent: 100%", screen);
+            Assert.StartsWith("3,3,3,3,3,", run.SavedString("StageStars"));
+        }
+    }
+
+    [Fact]
+    public void AHammerBoughtWithCoinsBreaksABlockWithoutTakingAStep()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
+                "click UIStageInfo/PlayBtn", "frames 150", "click UseItem1Btn",
+                "frames 30", "screen", "click UIGetItem/ConfirmBtn", "frames 60", "click UseItem1Btn", "frames 40",
+                "screen", "tap Block(3,3)", "frames 60", "screen");
+            string[] screens = screen.Split("NGUIRootUI\n");
+            Assert.Contains("IntroduceLabel: Hammer", screen);
+            Assert.Contains("label UseItem1Btn/FreeItem1: 1", screens[2]);
+            Assert.DoesNotContain("FreeItem1", screens[3]);
+            Assert.Contains("label MoveStep: 12", screens[3]);
+        }
+    }
+}
