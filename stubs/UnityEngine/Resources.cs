@@ -18,7 +18,7 @@ namespace UnityEngine
         /// part, no part of the scene (Instantiate puts a copy in it). Each path loads once.
         /// A view the game needs is shipped as Resources/path.prefab: one line a child, its path and
         /// then the names of the engine or NGUI components it carries ("StageButtons/Stage1 BoxCollider"),
-        /// made in that order on the placeholder.
+        /// and "inactive" for a child the prefab keeps hidden; made in that order on the placeholder.
         /// </summary>
         public static Object Load(string path)
         {
@@ -64,6 +64,11 @@ namespace UnityEngine
                 GameObject child = prefab.transform.Find(parts[0]).gameObject;
                 for (int i = 1; i < parts.Length; i++)
                 {
+                    if (parts[i] == "inactive")
+                    {
+                        child.SetActive(false);
+                        continue;
+                    }
                     Type type = typeof(Resources).Assembly.GetType("UnityEngine." + parts[i]) ?? typeof(Resources).Assembly.GetType(parts[i], true);
                     child.AddComponent(type);
                 }
