@@ -71,6 +71,15 @@ namespace Spine.Unity
             }
         }
 
+        /// <summary>Starts the animation the component is set to play, if its data names one.</summary>
+        private void Awake()
+        {
+            if (SkeletonData.StartAnimation != null && state.GetCurrent(0) == null)
+            {
+                state.SetAnimation(0, SkeletonData.StartAnimation, SkeletonData.StartLoop);
+            }
+        }
+
         public void Update()
         {
             state.Update(Time.deltaTime * timeScale);

@@ -12,6 +12,8 @@ namespace Spine
     /// Resources/Spine/(object name), in the shape of Spine's JSON export: a top-level "events" map
     /// of event names to their defaults ("int") and, under "animations", each animation's "events"
     /// timeline of { "time", "name", "int" } keys. Animations the file does not list have no events.
+    /// A top-level "start" { "animation", "loop" } names the animation the object's component is set
+    /// to play from the start (a prefab setting in the editor).
     /// </summary>
     internal class SkeletonData
     {
@@ -30,6 +32,10 @@ namespace Spine
             }
             return data;
         }
+
+        public string StartAnimation { get; private set; }
+
+        public bool StartLoop { get; private set; }
 
         public Animation FindAnimation(string animationName)
         {
@@ -61,6 +67,12 @@ namespace Spine
                     {
                         ReadAnimation(animation.Name, animation.Value);
                     }
+                }
+                if (root.TryGetProperty("start", out section))
+                {
+                    StartAnimation = section.GetProperty("animation").GetString();
+                    JsonElement loop;
+                    StartLoop = section.TryGetProperty("loop", out loop) && loop.GetBoolean();
                 }
             }
         }
