@@ -1926,6 +1926,13 @@ public class GameLogic : MonoBehaviour
         {
             m_gamePool.AddEatBlock(block.color);
             m_gamePool.AddPartile(m_gamePool.GetEatEffectName((int)block.color - 1), (int)GetXPos(p.x), (int)GetYPos(p.x, p.y), CapBlock.m_capInstance.parent);
+            // In a challenge, each piece eaten charges the pet of its colour; the head gives the
+            // pet's item when the charge is full.
+            PetObj pet = GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge ? PetManager.Singleton.GetInGamePetByColor(block.color) : null;
+            if (pet != null)
+            {
+                pet.collectPower++;
+            }
         }
 
         if (PlayingStageData.CheckGridFlag(p.x, p.y, GridFlag.JellyDouble))
