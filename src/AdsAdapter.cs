@@ -31,15 +31,7 @@ public class AdsAdapter
     /// <summary>Whether a reward video is ready. An exception from the network counts as "not ready".</summary>
     public bool CanPlayVideo()
     {
-        try
-        {
-            return DoCanPlayVideo();
-        }
-        catch (Exception e)
-        {
-            Debug.LogError("[Ads] CanPlayVideo: " + e);
-            return false;
-        }
+        return AskNetwork(DoCanPlayVideo, "CanPlayVideo");
     }
 
     public virtual bool DoCanPlayVideo()
@@ -57,15 +49,7 @@ public class AdsAdapter
     /// <summary>Whether a gift ad is ready. An exception from the network counts as "not ready".</summary>
     public bool IsGiftAdAvailable()
     {
-        try
-        {
-            return DoIsGiftAdAvailable();
-        }
-        catch (Exception e)
-        {
-            Debug.LogError("[Ads] IsGiftAdAvailable: " + e);
-            return false;
-        }
+        return AskNetwork(DoIsGiftAdAvailable, "IsGiftAdAvailable");
     }
 
     public virtual bool DoIsGiftAdAvailable()
@@ -164,5 +148,19 @@ public class AdsAdapter
     public virtual void SDKExit()
     {
         Debug.Log("[Ads] " + GetType().Name + ": exit");
+    }
+
+    /// <summary>Asks the network a yes/no question; an exception from it counts as "no".</summary>
+    private static bool AskNetwork(Func<bool> ask, string what)
+    {
+        try
+        {
+            return ask();
+        }
+        catch (Exception e)
+        {
+            Debug.LogError("[Ads] " + what + ": " + e);
+            return false;
+        }
     }
 }

@@ -450,24 +450,17 @@ public class CapsConfig
     /// </summary>
     public static int[] ParseStringToIntArray(string text)
     {
-        string[] parts = text.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-        int[] values = new int[parts.Length];
-        for (int i = 0; i < parts.Length; i++)
-        {
-            values[i] = ParseInt(parts[i]);
-        }
-        return values;
+        return Array.ConvertAll(SplitList(text), ParseInt);
     }
 
     private static float[] ParseStringToFloatArray(string text)
     {
-        string[] parts = text.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-        float[] values = new float[parts.Length];
-        for (int i = 0; i < parts.Length; i++)
-        {
-            values[i] = ParseFloat(parts[i]);
-        }
-        return values;
+        return Array.ConvertAll(SplitList(text), ParseFloat);
+    }
+
+    private static string[] SplitList(string text)
+    {
+        return text.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
     }
 
     private static int ParseInt(string text)
@@ -489,7 +482,7 @@ public class CapsConfig
     public static GameRewards TranslateStrToRewards(string text)
     {
         GameRewards rewards = new GameRewards();
-        foreach (string entry in text.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+        foreach (string entry in SplitList(text))
         {
             string[] parts = entry.Trim().Split(':');
             GameRewards.RewardValue value = new GameRewards.RewardValue();
