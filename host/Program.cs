@@ -25,6 +25,7 @@ namespace Host
                     Console.WriteLine(output);
                 }
             }
+            Player.Quit();
             return 0;
         }
 

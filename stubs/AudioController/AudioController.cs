@@ -1,20 +1,15 @@
-// Stands in for the audio controller (ClockStone-style AudioController): records what plays and stops, and logs it.
-using System.Collections.Generic;
+// Stands in for the audio controller (ClockStone-style AudioController): logs what plays and stops.
 using UnityEngine;
 
 /// <summary>
-/// Nothing is heard: each sound, music change, pause and stop is added to History ("play Button",
-/// "music Map", "stop music Map", ...) and logged. CurrentMusic is the music playing, or null.
+/// Nothing is heard: each sound, music change, pause and stop is logged ("play Button",
+/// "music Map", "stop music Map", ...). The music playing is kept so a stop names it.
 /// </summary>
 public static class AudioController
 {
-    public static readonly List<string> History = new List<string>();
+    private static string s_currentMusic;
 
-    public static string CurrentMusic { get; private set; }
-
-    public static bool MusicEnabled { get; private set; } = true;
-
-    public static bool Paused { get; private set; }
+    private static bool s_musicEnabled = true;
 
     public static void Play(string audioID)
     {
@@ -29,29 +24,29 @@ public static class AudioController
     /// <summary>Switches the music to audioID, unless music is disabled.</summary>
     public static void PlayMusic(string audioID)
     {
-        if (!MusicEnabled)
+        if (!s_musicEnabled)
         {
             Record("music " + audioID + " not played: music disabled");
             return;
         }
-        CurrentMusic = audioID;
+        s_currentMusic = audioID;
         Record("music " + audioID);
     }
 
     public static void StopMusic(float fadeOut = 0f)
     {
-        if (CurrentMusic == null)
+        if (s_currentMusic == null)
         {
             return;
         }
-        Record("stop music " + CurrentMusic);
-        CurrentMusic = null;
+        Record("stop music " + s_currentMusic);
+        s_currentMusic = null;
     }
 
     /// <summary>Disabling music stops the music playing.</summary>
     public static void EnableMusic(bool enabled)
     {
-        MusicEnabled = enabled;
+        s_musicEnabled = enabled;
         Record(enabled ? "music enabled" : "music disabled");
         if (!enabled)
         {
@@ -61,19 +56,16 @@ public static class AudioController
 
     public static void PauseAll(float fadeOut)
     {
-        Paused = true;
         Record("pause all");
     }
 
     public static void UnpauseAll(float fadeIn)
     {
-        Paused = false;
         Record("unpause all");
     }
 
     private static void Record(string entry)
     {
-        History.Add(entry);
         Debug.Log("AudioController: " + entry);
     }
 }

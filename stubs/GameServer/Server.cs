@@ -46,7 +46,7 @@ namespace GameServer
         /// Start of the addresses the server hands out (uploaded head pictures): the environment
         /// variable GAME_SERVER_URL, else this machine.
         /// </summary>
-        public static string BaseUrl
+        private static string BaseUrl
         {
             get
             {
@@ -216,7 +216,6 @@ namespace GameServer
                 ToUserId = toUserId,
                 Type = type,
                 Data = data ?? string.Empty,
-                CreateTime = DateTime.Now,
             };
             s_messages.Add(message);
             return message;

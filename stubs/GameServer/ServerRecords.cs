@@ -22,7 +22,6 @@ namespace GameServer
         public string Data = string.Empty;
         public bool IsRead;
         public bool IsFinished;
-        public DateTime CreateTime;
     }
 
     /// <summary>A comment under a topic (a stage, or a challenge room's day).</summary>

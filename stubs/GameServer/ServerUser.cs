@@ -42,7 +42,7 @@ namespace GameServer
         public int PeriodRankScore;
 
         /// <summary>Puts progress, profile numbers and the challenge record back to a new account's.</summary>
-        public void ClearData()
+        internal void ClearData()
         {
             CustomerData.Clear();
             AvailabeStage = 0;

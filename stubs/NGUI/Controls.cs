@@ -210,21 +210,11 @@ public class UIProgressBar : MonoBehaviour
 }
 
 /// <summary>
-/// Per-object click callback, added with Get(go).
+/// Per-object click callback: a click on the object runs onClick (see Player.Click).
 /// </summary>
 public class UIEventListener : MonoBehaviour
 {
     public delegate void VoidDelegate(GameObject go);
 
     public VoidDelegate onClick;
-
-    public static UIEventListener Get(GameObject go)
-    {
-        UIEventListener listener = go.GetComponent<UIEventListener>();
-        if (listener == null)
-        {
-            listener = go.AddComponent<UIEventListener>();
-        }
-        return listener;
-    }
 }

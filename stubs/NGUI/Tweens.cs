@@ -322,49 +322,11 @@ public class TweenAlpha : UITweener
 }
 
 /// <summary>
-/// Tweens the colour of the widget on the object. An end the game has not set is the colour at
-/// the first sample.
+/// Tweens the colour of the widget on the object between colours set in the editor; the game sets
+/// none, so it runs as a bare UITweener and leaves the colour as it is.
 /// </summary>
 public class TweenColor : UITweener
 {
-    private Color? m_from;
-    private Color? m_to;
-
-    public Color from
-    {
-        get { return m_from ?? Value; }
-        set { m_from = value; }
-    }
-
-    public Color to
-    {
-        get { return m_to ?? Value; }
-        set { m_to = value; }
-    }
-
-    private Color Value
-    {
-        get
-        {
-            UIWidget widget = NGUITools.Find<UIWidget>(this);
-            return widget != null ? widget.color : Color.white;
-        }
-    }
-
-    public override void Sample(float factor, bool isFinished)
-    {
-        base.Sample(factor, isFinished);
-        m_from = from;
-        m_to = to;
-        UIWidget widget = NGUITools.Find<UIWidget>(this);
-        if (widget != null)
-        {
-            Color a = m_from.Value;
-            Color b = m_to.Value;
-            float t = CurveValue;
-            widget.color = new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-        }
-    }
 }
 
 /// <summary>

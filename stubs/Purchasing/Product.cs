@@ -45,7 +45,7 @@ namespace UnityEngine.Purchasing
         public bool availableToPurchase { get; private set; }
 
         /// <summary>The receipt of the product's last purchase, or null if it was never bought.</summary>
-        public string receipt { get; internal set; }
+        public string receipt { get; }
     }
 
     public class ProductCollection

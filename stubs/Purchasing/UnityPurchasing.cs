@@ -46,15 +46,11 @@ namespace UnityEngine.Purchasing
     }
 
     /// <summary>
-    /// The store module. It takes no payment: every purchase fails as declined, unless a test has
-    /// set TestPaysNextPurchase, which lets the next purchase through once with a receipt the
-    /// stand-in issues.
+    /// The store module. It takes no payment: every purchase fails as declined.
     /// </summary>
     public class StandardPurchasingModule
     {
         private static StandardPurchasingModule s_instance;
-
-        public static bool TestPaysNextPurchase;
 
         public static StandardPurchasingModule Instance()
         {

@@ -3,21 +3,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class TrackedReference
-    {
-    }
-
-    public class Motion : Object
-    {
-    }
-
     /// <summary>Clips are editor content: a clip is known by its name only.</summary>
-    public class AnimationClip : Motion
+    public class AnimationClip : Object
     {
     }
 
     /// <summary>A clip's play state in an Animation: its time runs with Time while it plays.</summary>
-    public class AnimationState : TrackedReference
+    public class AnimationState
     {
         internal readonly string m_name;
         private float m_time;

@@ -67,11 +67,10 @@ namespace UnityEngine
             Debug.Log("Application.OpenURL " + url);
         }
 
-        /// <summary>Logs and asks the player to stop (Player.QuitRequested).</summary>
+        /// <summary>The host runs until its input ends: the request to stop is logged.</summary>
         public static void Quit()
         {
             Debug.Log("Application.Quit");
-            Player.QuitRequested = true;
         }
     }
 

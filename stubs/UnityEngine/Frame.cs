@@ -51,17 +51,13 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction
-    {
-    }
-
     /// <summary>A wait a coroutine yields; it goes on while keepWaiting is true.</summary>
     public abstract class CustomYieldInstruction
     {
         public abstract bool keepWaiting { get; }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float m_seconds;
 
@@ -71,17 +67,17 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction
+    public sealed class WaitForEndOfFrame
     {
     }
 
     /// <summary>A scene load; it is done at once (the host has one scene), so a coroutine yielding it resumes next frame.</summary>
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
     }
 
     /// <summary>A running coroutine: a stack of routines (a yielded IEnumerator runs nested) and what it waits on.</summary>
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal readonly MonoBehaviour m_owner;
         private readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();

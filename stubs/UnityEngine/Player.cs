@@ -16,9 +16,6 @@ namespace UnityEngine
         /// <summary>Frames run so far.</summary>
         internal static int FrameCount;
 
-        /// <summary>Set by Application.Quit: the game asked to stop.</summary>
-        public static bool QuitRequested { get; internal set; }
-
         /// <summary>The object the last tap pointed at; Physics.Raycast hits its collider.</summary>
         public static GameObject LastTapped { get; set; }
 
@@ -166,6 +163,18 @@ namespace UnityEngine
             return null;
         }
 
+        /// <summary>
+        /// The player closes the game: every active behaviour gets OnApplicationQuit, as the engine
+        /// sends it before the process ends.
+        /// </summary>
+        public static void Quit()
+        {
+            foreach (GameObject go in SceneObjects())
+            {
+                Deliver(() => go.SendMessage("OnApplicationQuit", SendMessageOptions.DontRequireReceiver));
+            }
+        }
+
         /// <summary>The names from the root down to the object, joined by '/'.</summary>
         public static string PathOf(GameObject go)
         {
@@ -200,7 +209,6 @@ namespace UnityEngine
             Random.Reset();
             PlayerPrefs.Load();
             LastTapped = null;
-            QuitRequested = false;
         }
     }
 }

@@ -69,40 +69,39 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue)
         {
-            int value;
-            return Values.Ints.TryGetValue(key, out value) ? value : defaultValue;
+            return Values.Ints.GetValueOrDefault(key, defaultValue);
         }
 
         public static void SetInt(string key, int value)
         {
-            Remove(key);
-            Values.Ints[key] = value;
-            Save();
+            Set(Values.Ints, key, value);
         }
 
         public static float GetFloat(string key, float defaultValue)
         {
-            float value;
-            return Values.Floats.TryGetValue(key, out value) ? value : defaultValue;
+            return Values.Floats.GetValueOrDefault(key, defaultValue);
         }
 
         public static void SetFloat(string key, float value)
         {
-            Remove(key);
-            Values.Floats[key] = value;
-            Save();
+            Set(Values.Floats, key, value);
         }
 
         public static string GetString(string key, string defaultValue)
         {
-            string value;
-            return Values.Strings.TryGetValue(key, out value) ? value : defaultValue;
+            return Values.Strings.GetValueOrDefault(key, defaultValue);
         }
 
         public static void SetString(string key, string value)
         {
+            Set(Values.Strings, key, value);
+        }
+
+        /// <summary>Keeps the value under the key in the table of its kind, and writes the file.</summary>
+        private static void Set<T>(Dictionary<string, T> table, string key, T value)
+        {
             Remove(key);
-            Values.Strings[key] = value;
+            table[key] = value;
             Save();
         }
 
