@@ -20,7 +20,7 @@ using UnityEngine;
 public class StageData
 {
     /// <summary>Stage files shipped; a later stage number plays one of them in turn.</summary>
-    private const int ShippedStageCount = 5;
+    private const int ShippedStageCount = 6;
 
     /// <summary>Targets a normal stage shows at once; the rest wait their turn.</summary>
     private const int MaxDisplayCollects = 3;

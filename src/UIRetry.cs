@@ -98,6 +98,13 @@ public class UIRetry : UIWindow
             return;
         }
         AudioController.Play("Button");
+        // As on the map, a stage starts only with a life to spend; without one the lives window
+        // opens, and its Play brings the stage info back once a life is had.
+        if (!HeartManager.CanUseHeart())
+        {
+            GameState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UINoMoreHearts>());
+            return;
+        }
         GameState.Instance.PopUpStageInfo();
     }
 

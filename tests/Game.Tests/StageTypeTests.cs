@@ -79,4 +79,26 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
             Assert.Contains("label MoveStep: 12", screens[3]);
         }
     }
+
+    [Fact]
+    public void AScoreStageEndedBelowItsFirstStarOffersOnlyGivingUp()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            run.Save("Ints", "HeartCount", 5);
+            string screen = run.Play(GameRun.Script("frames 200", "click UILogin/PlayBtn", "frames 200",
+                "tap StageButtons/Stage5", "frames 60", "click UIStageInfo/PlayBtn", "frames 150",
+                "swipe Block(5,6) down", "swipe Block(6,5) down", "swipe Block(0,3) right", "swipe Block(1,5) right",
+                "swipe Block(1,6) right", "swipe Block(2,5) right", "swipe Block(5,2) down", "frames 400",
+                "click UIStageInfo/PlayBtn", "frames 150", "screen",
+                "swipe Block(2,1) right", "swipe Block(2,2) right", "swipe Block(1,6) right", "swipe Block(2,0) right",
+                "swipe Block(4,1) down", "frames 100", "screen"));
+            string end = screen.Substring(screen.LastIndexOf("NGUIRootUI\n"));
+            Assert.Contains("label MoveStep: 5", screen);
+            Assert.Contains("UIGameEndSpecial", end);
+            Assert.Contains("button GiveUpBtn", end);
+            Assert.DoesNotContain("PlayOn", end);
+            Assert.StartsWith("3,3,3,3,3,0,", run.SavedString("StageStars"));
+        }
+    }
 }
