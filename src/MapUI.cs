@@ -128,8 +128,8 @@ public bool UpdateBlocker()
 	#endregion blocker
 	#region Virtual funcs
     /// <summary>
-    /// A queued map pop-up is shown only after a new stage opens, with no tutorial active and no
-    /// other pop-up up. Only one is dequeued per call, and it replaces the periodic checks for that
+    /// A queued map pop-up is shown once the map's head rests (no move under way), with no tutorial
+    /// active and no other pop-up up. Only one is dequeued per call, and it replaces the periodic checks for that
     /// call.
     /// </summary>
     public virtual void CheckPopUpWindow(MapController.MoveFlow moveToType)
