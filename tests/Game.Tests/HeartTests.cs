@@ -12,7 +12,7 @@ public class HeartTests
     {
         using (GameRun run = new GameRun())
         {
-            run.Play("frames 150", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300");
+            run.Play(GameRun.WinFirstStage);
             DateTime left = DateTime.UtcNow.AddMinutes(-75);
             run.Save("Ints", "HeartCount", 1);
             run.Save("Strings", "HeartTime", left.Ticks.ToString());
@@ -30,7 +30,7 @@ public class HeartTests
     {
         using (GameRun run = new GameRun())
         {
-            run.Play("frames 150", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300");
+            run.Play(GameRun.WinFirstStage);
             run.Save("Strings", "HeartTime", DateTime.UtcNow.AddDays(-1).Ticks.ToString());
 
             run.Play("frames 200", "click UILogin/PlayBtn", "frames 100");

@@ -8,7 +8,7 @@ public class ReturningPlayer : IDisposable
 
     public ReturningPlayer()
     {
-        Run.Play("frames 150", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300");
+        Run.Play(GameRun.WinFirstStage);
     }
 
     public void Dispose()

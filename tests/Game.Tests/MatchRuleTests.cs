@@ -19,8 +19,7 @@ public class MatchRuleTests
         {
             Player.Reset();
             Host.Program.LoadScene();
-            foreach (string command in GameRun.Script("frames 150", "swipe Block(3,0) left", "swipe Block(6,5) down",
-                "frames 300", "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn", "frames 150"))
+            foreach (string command in GameRun.Script(GameRun.WinFirstStage, "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn", "frames 150"))
             {
                 Host.Program.Execute(command);
             }

@@ -5,11 +5,6 @@ using Xunit;
 /// </summary>
 public class PlayJobTests
 {
-    static readonly string[] WinFirstStage =
-    {
-        "frames 150", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300",
-    };
-
     /// <summary>Swipes that keep stage 2 going without reaching its targets until its 15 steps run out.</summary>
     static readonly string[] SpendStageTwoSteps =
     {
@@ -36,7 +31,7 @@ public class PlayJobTests
     {
         using (GameRun run = new GameRun())
         {
-            string screen = run.Play(GameRun.Script(WinFirstStage, "screen", "click UIFTUE/NextBtn", "frames 50", "screen"));
+            string screen = run.Play(GameRun.Script(GameRun.WinFirstStage, "screen", "click UIFTUE/NextBtn", "frames 50", "screen"));
             Assert.Contains("UIHud/StoreBtn2", screen);
             Assert.Contains("label LevelNumber: Level 2", screen);
             Assert.StartsWith("3,0,", run.SavedString("StageStars"));
@@ -49,7 +44,7 @@ public class PlayJobTests
     {
         using (GameRun run = new GameRun())
         {
-            run.Play(WinFirstStage);
+            run.Play(GameRun.WinFirstStage);
             string login = run.Play("frames 200", "screen");
             Assert.Contains("UILogin", login);
             Assert.Contains("button PlayBtn", login);
@@ -66,7 +61,7 @@ public class PlayJobTests
     {
         using (GameRun run = new GameRun())
         {
-            string screen = run.Play(GameRun.Script(WinFirstStage, "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn",
+            string screen = run.Play(GameRun.Script(GameRun.WinFirstStage, "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn",
                 "frames 150", SpendStageTwoSteps, "frames 100", "screen"));
             Assert.Contains("UIGameEnd", screen);
             Assert.Contains("label MoveStep: 0", screen);

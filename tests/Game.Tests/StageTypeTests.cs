@@ -13,8 +13,7 @@ public class PlayerAtTheBossStage : IDisposable
     public PlayerAtTheBossStage()
     {
         Output = Run.Play(GameRun.Script(
-            "frames 150", "swipe Block(3,0) left", "swipe Block(6,5) down", "frames 300",
-            "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn", "frames 150",
+            GameRun.WinFirstStage, "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn", "frames 150",
             "swipe Block(3,4) right", "swipe Block(6,4) right", "swipe Block(4,0) down", "frames 400",
             "click UIStageInfo/PlayBtn", "frames 150", "screen",
             "swipe Block(4,3) right", "swipe Block(1,4) right", "swipe Block(2,5) down", "frames 400",

@@ -11,7 +11,7 @@ public class StoreTests
     {
         using (GameRun run = new GameRun())
         {
-            run.Play("frames 150", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300");
+            run.Play(GameRun.WinFirstStage);
             string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "click UIHud/CoinsBoard/AddCoinBtn",
                 "frames 40", "click BuyItem1/BuyCoinBtn", "frames 20", "screen", "click UIMessageBox/OKBtn", "frames 20");
             Assert.Contains("UIStore", screen);
