@@ -57,15 +57,19 @@ public class PlayJobTests
     }
 
     [Fact]
-    public void RunningOutOfStepsLosesTheStage()
+    public void RunningOutOfStepsLosesTheStageAndLeadsBackToTheMap()
     {
         using (GameRun run = new GameRun())
         {
             string screen = run.Play(GameRun.Script(GameRun.WinFirstStage, "click UIFTUE/NextBtn", "frames 50", "click UIStageInfo/PlayBtn",
-                "frames 150", SpendStageTwoSteps, "frames 100", "screen"));
-            Assert.Contains("UIGameEnd", screen);
-            Assert.Contains("label MoveStep: 0", screen);
-            Assert.Contains("Buy1Board/GiveUpBtn2", screen);
+                "frames 150", SpendStageTwoSteps, "frames 100", "screen",
+                "click Buy1Board/GiveUpBtn2", "frames 100", "screen", "click UIRetry/CloseBtn", "frames 100", "screen"));
+            string[] screens = screen.Split("NGUIRootUI\n");
+            Assert.Contains("UIGameEnd", screens[1]);
+            Assert.Contains("label MoveStep: 0", screens[1]);
+            Assert.Contains("Buy1Board/GiveUpBtn2", screens[1]);
+            Assert.Contains("UIRetry", screens[2]);
+            Assert.Contains("UIHud/StoreBtn2", screens[3]);
             Assert.StartsWith("3,0,", run.SavedString("StageStars"));
         }
     }
