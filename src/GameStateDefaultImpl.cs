@@ -33,19 +33,12 @@ public class GameStateDefaultImpl : GameState
     public override void DoUpdate()
     {
         base.DoUpdate();
-        if (FlyEffectManager.Singleton != null)
-        {
-            FlyEffectManager.Singleton.Update();
-        }
-        PaymentManager.GetInstance().Update();
+        UpdateEffectsAndPurchases();
     }
 
     public override void DoFixedUpdate()
     {
         base.DoFixedUpdate();
-        if (FlyEffectManager.Singleton != null)
-        {
-            FlyEffectManager.Singleton.FixedUpdate();
-        }
+        FixedUpdateEffects();
     }
 }

@@ -11,19 +11,12 @@ public class LoginStateDefaultImpl : LoginState
         {
             MapController.Instance.Update();
         }
-        if (FlyEffectManager.Singleton != null)
-        {
-            FlyEffectManager.Singleton.Update();
-        }
-        PaymentManager.GetInstance().Update();
+        UpdateEffectsAndPurchases();
     }
 
     public override void DoFixedUpdate()
     {
         base.DoFixedUpdate();
-        if (FlyEffectManager.Singleton != null)
-        {
-            FlyEffectManager.Singleton.FixedUpdate();
-        }
+        FixedUpdateEffects();
     }
 }

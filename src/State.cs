@@ -41,6 +41,26 @@ public class State
     }
 
     /// <summary>
+    /// What every state of the game runs each frame: the fly effects and the purchases that came back.
+    /// </summary>
+    protected void UpdateEffectsAndPurchases()
+    {
+        if (FlyEffectManager.Singleton != null)
+        {
+            FlyEffectManager.Singleton.Update();
+        }
+        PaymentManager.GetInstance().Update();
+    }
+
+    protected void FixedUpdateEffects()
+    {
+        if (FlyEffectManager.Singleton != null)
+        {
+            FlyEffectManager.Singleton.FixedUpdate();
+        }
+    }
+
+    /// <summary>
     /// A new scene was loaded: the popups were part of the old one.
     /// </summary>
     public virtual void OnLoadLevel()
