@@ -87,7 +87,7 @@ public class UITreeRebirth : UIWindow
 
     static public void SetFunctionIcon(UISprite iconItem, UISprite iconFunction, TreeManager.TreeFunction treeFunction)
     {
-        if (treeFunction.type == TreeManager.TreeFunctionType.GetItem || treeFunction.type == TreeManager.TreeFunctionType.WateringChance)
+        if (treeFunction.type == TreeManager.TreeFunctionType.GetItem || treeFunction.type == TreeManager.TreeFunctionType.TimedItem)
         {
             iconItem.gameObject.SetActive(true);
             iconFunction.gameObject.SetActive(false);

@@ -260,7 +260,7 @@ public class UITree : UIWindow
 			int reward = rewards[index];
 			TreeManager.TreeFunction treeFunction = TreeManager.Singleton.TreeFunctions[reward - 1];
 			if (!TreeManager.Singleton.HasGotReward(m_layer, leafIndex, index)
-					|| (treeFunction.type != TreeManager.TreeFunctionType.WateringChance
+					|| (treeFunction.type != TreeManager.TreeFunctionType.TimedItem
 					&& treeFunction.type != TreeManager.TreeFunctionType.GetItem))
 			{
 				Transform trans = null;
@@ -347,7 +347,7 @@ public class UITree : UIWindow
 				return trans.GetComponent<UIButton>();
 			}
 
-			if (treeFunction.type != TreeManager.TreeFunctionType.WateringChance)
+			if (treeFunction.type != TreeManager.TreeFunctionType.TimedItem)
 			{
 				return null;
 			}
@@ -1247,7 +1247,7 @@ public class UITree : UIWindow
 	public static void SetFunctionIcon(UISprite icon, TreeManager.TreeFunction treeFunction)
 	{
 		if((treeFunction.type == TreeManager.TreeFunctionType.GetItem) ||
-				(treeFunction.type == TreeManager.TreeFunctionType.WateringChance))
+				(treeFunction.type == TreeManager.TreeFunctionType.TimedItem))
 		{
 			GameRewards.RewardValue reward = treeFunction.rewards.Items[0];
 			if (reward.Type == GameRewardType.Gold)
