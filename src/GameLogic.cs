@@ -1915,7 +1915,9 @@ public class GameLogic : MonoBehaviour
     private void ApplyEat(Position p)
     {
         CapBlock block = m_blocks[p.x, p.y];
-        AddScore(ScorePerBlock * Mathf.Max(1, m_cascade), p);
+        // The tree's perks raise the base score of every colour and of the piece's own colour.
+        int score = ScorePerBlock + TreeManager.Singleton.GetFunctionEffect(TreeManager.TreeFunctionType.PlusScore) + TreeManager.Singleton.GetFunctionPlusColorScoreEffect(block.color);
+        AddScore(score * Mathf.Max(1, m_cascade), p);
         TBlockColor key = GameUtil.FindCollectColor(block);
         Collect(key);
         if (block.special == TSpecialBlock.Gift)

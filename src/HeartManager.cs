@@ -9,7 +9,7 @@ using System;
 public class HeartManager
 {
     /// <summary>
-    /// The cap. Login reads it back from DB, purchases and VIP raise it.
+    /// The cap without the tree's perk. Login reads it back from DB, purchases and VIP raise it.
     /// </summary>
     public static int _MaxHeartCount = 5;
 
@@ -20,7 +20,7 @@ public class HeartManager
 
     public static int MaxHeartCount
     {
-        get { return _MaxHeartCount; }
+        get { return _MaxHeartCount + TreeManager.Singleton.GetFunctionEffect(TreeManager.TreeFunctionType.PlusHeartLimit); }
     }
 
     public static int HeartCount
@@ -60,11 +60,11 @@ public class HeartManager
     }
 
     /// <summary>
-    /// Seconds per life: the configured interval shortened by pets.
+    /// Seconds per life: the configured interval shortened by the tree's perk and by pets.
     /// </summary>
     public static int GetHeartInterval()
     {
-        int interval = CapsConfig.Instance.GetHeartInterval;
+        int interval = CapsConfig.Instance.GetHeartInterval - TreeManager.Singleton.GetFunctionEffect(TreeManager.TreeFunctionType.ReduceHeartTime);
         if (PetManager.Singleton != null)
         {
             interval -= PetManager.Singleton.GetReduceHeartInterval();

@@ -730,7 +730,7 @@ public class PaymentManager
 		{
 			HeartManager._MaxHeartCount = m_currentPayingSubItem.AddMaxHeartCount;
 			addHeartCount = m_currentPayingSubItem.AddMaxHeartCount;
-			DB.SetInt("MaxHeartCount", HeartManager.MaxHeartCount);
+			DB.SetInt("MaxHeartCount", HeartManager._MaxHeartCount);
 		}
 
 		if (isShowMessage)

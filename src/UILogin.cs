@@ -447,7 +447,7 @@ public class UILogin : UIWindow
         {
             HeartManager._MaxHeartCount = DB.GetInt("MaxHeartCount");
             // A stored cap of 6 is rewritten to 30, in memory and in DB.
-            if (HeartManager.MaxHeartCount == 6)
+            if (HeartManager._MaxHeartCount == 6)
             {
                 HeartManager._MaxHeartCount = 30;
                 DB.SetInt("MaxHeartCount", 30);
