@@ -137,13 +137,14 @@ public class State
     }
 
     /// <summary>
-    /// Closes the current popup (fading when bShowEffect); the window under it becomes the popup.
-    /// With bCloseAll the windows under it close too.
+    /// Closes the current popup (fading when bShowEffect); the window under it becomes the popup
+    /// and is shown again (its OnShow runs). With bCloseAll the windows under it close too.
     /// </summary>
     public void ClosePopUpWindow(bool bShowEffect = true, bool bCloseAll = false)
     {
         DropHiddenPopUps();
         List<UIWindow> closing = new List<UIWindow>();
+        UIWindow under = null;
         if (m_popUpWindow != null)
         {
             closing.Add(m_popUpWindow);
@@ -161,8 +162,13 @@ public class State
         {
             m_popUpWindow = TakeUnderWindow();
             DropHiddenPopUps();
+            under = m_popUpWindow;
         }
         CloseWindows(closing, bShowEffect);
+        if (under != null && under == m_popUpWindow)
+        {
+            under.OnShow();
+        }
     }
 
     /// <summary>

@@ -80,6 +80,20 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
     }
 
     [Fact]
+    public void APreGameItemBoughtWithCoinsIsChosenAtOnce()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
+                "click UIStageInfo/PlayBtn", "frames 150", "click PreGameItemBtn", "frames 30", "click Item2", "frames 30",
+                "click UIGetItem/ConfirmBtn", "frames 60", "screen", "click UIPreGameItem/ConfirmBtn", "frames 60", "screen");
+            string[] screens = screen.Split("NGUIRootUI\n");
+            Assert.Contains("label Body/List/Item2/ItemIcon/ItemNum: 1", screens[1]);
+            Assert.Contains("label MoveStep: 17", screens[2]);
+        }
+    }
+
+    [Fact]
     public void AScoreStageEndedBelowItsFirstStarOffersOnlyGivingUp()
     {
         using (GameRun run = new GameRun(m_player.Run))
