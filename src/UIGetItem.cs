@@ -173,9 +173,12 @@ public class UIGetItem : UIWindow
 					TDGAItem.OnPurchase(GlobalVars.UsingItem.ToString(), m_num, num / m_num);
 				}
 			}
+			// This either returns to ReturnWindow or closes the popup. It comes first, as closing
+			// clears GlobalVars.UsingItem.
+			OnCancleClick();
 			// For in-game power-ups, a visible bottom bar is refreshed and the bought item is
 			// preselected for use.
-			switch (GlobalVars.UsingItem)
+			switch (m_item.Item)
 			{
 			case PurchasedItem.ItemInGame_Resort:
 			case PurchasedItem.ItemInGame_Hammer:
@@ -188,13 +191,11 @@ public class UIGetItem : UIWindow
 				if (uIWindow != null && uIWindow.Visible)
 				{
 					uIWindow.UpdateItemButtons();
-					uIWindow.ChooseUseItem(GlobalVars.UsingItem);
+					uIWindow.ChooseUseItem(m_item.Item);
 				}
 				break;
 			}
 			}
-			// This either returns to ReturnWindow or closes the popup.
-			OnCancleClick();
 		}
 		else
 		{

@@ -69,7 +69,7 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
         {
             string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
                 "click UIStageInfo/PlayBtn", "frames 150", "click UseItem1Btn",
-                "frames 30", "screen", "click UIGetItem/ConfirmBtn", "frames 60", "click UseItem1Btn", "frames 40",
+                "frames 30", "screen", "click UIGetItem/ConfirmBtn", "frames 60",
                 "screen", "tap Block(3,3)", "frames 60", "screen");
             string[] screens = screen.Split("NGUIRootUI\n");
             Assert.Contains("IntroduceLabel: Hammer", screen);
