@@ -405,6 +405,7 @@ public class UIGameBottom : UIWindow
 		if (m_lastPressBtn == m_currentUseItemBtn && m_currentUseItemBtn != null)
 		{
 			m_textBoard.PlayReverse();
+			m_textBoard.onFinished.Set(() => m_textBoard.gameObject.SetActive(false));
 			for (int i = 0; i < m_btTweenPosion.Length; i++)
 			{
 				var tween = m_btTweenPosion[i];
@@ -468,6 +469,7 @@ public class UIGameBottom : UIWindow
 						}
 					}
 					m_textBoard.transform.gameObject.SetActive(true);
+					m_textBoard.onFinished.Clear();
 					m_textBoard.PlayForward();
 					btpos.onFinished.Clear();
 				});

@@ -80,6 +80,21 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
     }
 
     [Fact]
+    public void CancellingAChosenItemTakesItsPromptAway()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
+                "click UIStageInfo/PlayBtn", "frames 150", "click UseItem1Btn", "frames 30", "click UIGetItem/ConfirmBtn",
+                "frames 60", "screen", "click ItemAlertBoard/CancelBtn", "frames 40", "screen");
+            string[] screens = screen.Split("NGUIRootUI\n");
+            Assert.Contains("label ItemAlertBoard/ItemText: Tap a block to break it.", screens[1]);
+            Assert.DoesNotContain("ItemAlertBoard", screens[2]);
+            Assert.Contains("label UseItem1Btn/FreeItem1: 1", screens[2]);
+        }
+    }
+
+    [Fact]
     public void APreGameItemBoughtWithCoinsIsChosenAtOnce()
     {
         using (GameRun run = new GameRun(m_player.Run))
