@@ -27,6 +27,7 @@ public class GameStateDefaultImpl : GameState
         GameHead.Instance.HideWindow(false);
         UIWindowManager.Singleton.GetUIWindow<UIGameBottom>().HideWindow(false);
         UIWindowManager.Singleton.GetUIWindow<UIGameBackground>().HideWindow(false);
+        UIWindowManager.Singleton.GetUIWindow<UIGameEndAnim>().HidelAnim();
         GameArea.SetActive(false);
     }
 
