@@ -287,6 +287,12 @@ public class GameLogic : MonoBehaviour
             normalHead.StartMoveCharacter();
         }
         GameHead.Instance.Progress.OnChangeStep(PlayingStageData.StepLimit);
+        // The free item an ad gave on the stage info is applied once, as a bought pre-game item is.
+        if (GlobalVars.FreeStartStageItem != PurchasedItem.None)
+        {
+            UsePreGameItem(GlobalVars.FreeStartStageItem);
+            GlobalVars.FreeStartStageItem = PurchasedItem.None;
+        }
 
         UIGameBottom bottom = UIWindowManager.Singleton.GetUIWindow<UIGameBottom>();
         bottom.ShowWindow();
