@@ -45,6 +45,7 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
         Assert.Contains("label Fish/CollectFish: 2", m_player.Output);
         Assert.Contains("label Table/Gift/CollectGift: 3", m_player.Output);
         Assert.Contains("UIUnlockItem", m_player.Output);
+        Assert.Contains("label MessageLabel: Your reward: coins", m_player.Output);
         Assert.StartsWith("3,3,3,3,0,", m_player.Run.SavedString("StageStars"));
     }
 
@@ -104,6 +105,7 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
                 "click UIGetItem/ConfirmBtn", "frames 60", "screen", "click UIPreGameItem/ConfirmBtn", "frames 60", "screen");
             string[] screens = screen.Split("NGUIRootUI\n");
             Assert.Contains("label Body/List/Item2/ItemIcon/ItemNum: 1", screens[1]);
+            Assert.Contains("label Body/List/Item2/DesTxt: Start the stage with 5 more moves.", screens[1]);
             Assert.Contains("label MoveStep: 17", screens[2]);
         }
     }
