@@ -45,6 +45,7 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
         Assert.Contains("label Fish/CollectFish: 2", m_player.Output);
         Assert.Contains("label Table/Gift/CollectGift: 3", m_player.Output);
         Assert.Contains("UIUnlockItem", m_player.Output);
+        Assert.Contains("label MessageLabel: Your reward: coins", m_player.Output);
         Assert.StartsWith("3,3,3,3,0,", m_player.Run.SavedString("StageStars"));
     }
 
@@ -69,13 +70,43 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
         {
             string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
                 "click UIStageInfo/PlayBtn", "frames 150", "click UseItem1Btn",
-                "frames 30", "screen", "click UIGetItem/ConfirmBtn", "frames 60", "click UseItem1Btn", "frames 40",
+                "frames 30", "screen", "click UIGetItem/ConfirmBtn", "frames 60",
                 "screen", "tap Block(3,3)", "frames 60", "screen");
             string[] screens = screen.Split("NGUIRootUI\n");
             Assert.Contains("IntroduceLabel: Hammer", screen);
             Assert.Contains("label UseItem1Btn/FreeItem1: 1", screens[2]);
             Assert.DoesNotContain("FreeItem1", screens[3]);
             Assert.Contains("label MoveStep: 12", screens[3]);
+        }
+    }
+
+    [Fact]
+    public void CancellingAChosenItemTakesItsPromptAway()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
+                "click UIStageInfo/PlayBtn", "frames 150", "click UseItem1Btn", "frames 30", "click UIGetItem/ConfirmBtn",
+                "frames 60", "screen", "click ItemAlertBoard/CancelBtn", "frames 40", "screen");
+            string[] screens = screen.Split("NGUIRootUI\n");
+            Assert.Contains("label ItemAlertBoard/ItemText: Tap a block to break it.", screens[1]);
+            Assert.DoesNotContain("ItemAlertBoard", screens[2]);
+            Assert.Contains("label UseItem1Btn/FreeItem1: 1", screens[2]);
+        }
+    }
+
+    [Fact]
+    public void APreGameItemBoughtWithCoinsIsChosenAtOnce()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
+                "click UIStageInfo/PlayBtn", "frames 150", "click PreGameItemBtn", "frames 30", "click Item2", "frames 30",
+                "click UIGetItem/ConfirmBtn", "frames 60", "screen", "click UIPreGameItem/ConfirmBtn", "frames 60", "screen");
+            string[] screens = screen.Split("NGUIRootUI\n");
+            Assert.Contains("label Body/List/Item2/ItemIcon/ItemNum: 1", screens[1]);
+            Assert.Contains("label Body/List/Item2/DesTxt: Start the stage with 5 more moves.", screens[1]);
+            Assert.Contains("label MoveStep: 17", screens[2]);
         }
     }
 
