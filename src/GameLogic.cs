@@ -2991,6 +2991,13 @@ public class GameLogic : MonoBehaviour
             {
                 user.StageAvailableCount = stage + 1;
                 DB.SetInt("StageAvailableCount", user.StageAvailableCount);
+                // An area's first stage opened plays the area story on the map; a new player's first
+                // win comes before the map is made, and opens stage 2, the first area's first stage.
+                if (MapController.Instance == null || MapController.Instance.IsAreaFirstStage())
+                {
+                    GlobalVars.NeedPlayArearTip = 1;
+                    DB.SetInt("NeedPlayArearTip", GlobalVars.NeedPlayArearTip);
+                }
             }
             user.NeedMoveHeadToNextStage = 1;
             DB.SetInt("NeedMoveHeadToNextStage", 1);

@@ -254,13 +254,13 @@ public class GlobalVars
     }
 
     /// <summary>
-    /// Second step onto the map, once it is shown: the view goes to the player's stage, the map
-    /// music plays and ads may show again.
+    /// Second step onto the map, once it is shown: the view goes to the player's stage, ads may
+    /// show again (and a due area story plays) and the map music plays.
     /// </summary>
     public static void EnterToMapStep2()
     {
         MapController.Instance.TryMoveToArrivedStage();
-        GGManager.canShow = true;
+        MapUI.Instance.ShowMapStory();
         if (UseMusic)
         {
             AudioController.PlayMusic("MapMusic");

@@ -10,10 +10,11 @@ using Newtonsoft.Json.Linq;
 /// </summary>
 public class GameRun : IDisposable
 {
-    /// <summary>A new player's first stage, won by two swipes; the map opens after it.</summary>
+    /// <summary>A new player's first stage, won by two swipes; the map opens after it and its first area's story is read.</summary>
     public static readonly string[] WinFirstStage =
     {
         "frames 150", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300",
+        "click UIStory/Dialog", "frames 20", "click UIStory/Dialog", "frames 150",
     };
 
     public readonly string SaveDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));

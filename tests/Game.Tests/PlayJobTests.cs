@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 /// <summary>
@@ -36,6 +37,22 @@ public class PlayJobTests
             Assert.Contains("label LevelNumber: Level 2", screen);
             Assert.StartsWith("3,0,", run.SavedString("StageStars"));
             Assert.NotEqual("0", run.SavedString("StageScores").Split(',')[0]);
+        }
+    }
+
+    [Fact]
+    public void WinningTheFirstStageOpensTheMapWithTheFirstAreasStory()
+    {
+        using (GameRun run = new GameRun())
+        {
+            string[] win = GameRun.WinFirstStage;
+            string screen = run.Play(GameRun.Script(win.TakeWhile(c => !c.StartsWith("click UIStory")).ToArray(), "screen",
+                win.SkipWhile(c => !c.StartsWith("click UIStory")).ToArray(), "screen"));
+            string[] screens = screen.Split("NGUIRootUI\n");
+            Assert.Contains("UIStory\n  label DialogContent: Welcome to the forest!", screens[1]);
+            Assert.DoesNotContain("UIStory", screens[2]);
+            Assert.Contains("label TipText: FtueMapStage2", screens[2]);
+            Assert.Equal(0, run.SavedInt("NeedPlayArearTip"));
         }
     }
 
