@@ -381,6 +381,7 @@ public class UILogin : UIWindow
                 TDGAMission.OnBegin("StartTest:ClickPB");
                 TDGAMission.OnCompleted("StartTest:ClickPB");
             }
+            CheckGuildReward();
             // The login window hides and destroys itself from inside the loading callback, after
             // the map has been set up.
             EnterGame(() => {
