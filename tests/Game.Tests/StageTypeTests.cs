@@ -80,20 +80,6 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
     }
 
     [Fact]
-    public void TheGuideGiftOfFourStagesWonIsPaidOnceAtLogin()
-    {
-        using (GameRun run = new GameRun(m_player.Run))
-        {
-            string first = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "screen");
-            string again = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "screen");
-            // The gift stage's 100 coins and the first block's guide gift of 50.
-            Assert.Contains("MoneyNumber: 150", first);
-            Assert.Contains("MoneyNumber: 150", again);
-            Assert.StartsWith("1,0,", run.SavedString("GuildRewardState"));
-        }
-    }
-
-    [Fact]
     public void AScoreStageEndedBelowItsFirstStarOffersOnlyGivingUp()
     {
         using (GameRun run = new GameRun(m_player.Run))
@@ -112,6 +98,20 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
             Assert.Contains("button GiveUpBtn", end);
             Assert.DoesNotContain("PlayOn", end);
             Assert.StartsWith("3,3,3,3,3,0,", run.SavedString("StageStars"));
+        }
+    }
+
+    [Fact]
+    public void TheGuideGiftOfFourStagesWonIsPaidOnceAtLogin()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            string first = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "screen");
+            string again = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "screen");
+            // The gift stage's 100 coins and the first block's guide gift of 50.
+            Assert.Contains("MoneyNumber: 150", first);
+            Assert.Contains("MoneyNumber: 150", again);
+            Assert.StartsWith("1,0,", run.SavedString("GuildRewardState"));
         }
     }
 }
