@@ -2668,6 +2668,12 @@ public class GameLogic : MonoBehaviour
         if (groups.Count > 0)
         {
             m_cascade++;
+            if (m_cascade >= 4)
+            {
+                UIBloomingTime blooming = UIWindowManager.Singleton.GetUIWindow<UIBloomingTime>();
+                blooming.ShowBlooming(m_cascade);
+                Timer.AddDelayFunc(1.5f, () => blooming.HideWindow(true));
+            }
             BeginEat(groups, null, null, null);
             return;
         }
