@@ -743,6 +743,7 @@ public class UIGameBottom : UIWindow
 		}
 		GameUserItemManager.Instance.UseItem(GlobalVars.UsingItem, 1);
 		LocalUser.Current.GameStatistics.GetStageStatistics().UserItem(GlobalVars.UsingItem);
+		MissionManager.Instance.InvokeMissionCumulative(MissionManager.MissionCase.UseItem, 1, (int)GlobalVars.UsingItem);
 		if (userItem.Type == GameUserItemManager.UserItemType.PetItem)
 			PetManager.Singleton.UseCollectedPowerInGame(GlobalVars.UsingItem);
 		UpdateItemButtons();

@@ -76,6 +76,7 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
             Assert.Contains("label UseItem1Btn/FreeItem1: 1", screens[2]);
             Assert.DoesNotContain("FreeItem1", screens[3]);
             Assert.Contains("label MoveStep: 12", screens[3]);
+            Assert.Equal("0,0,1", run.SavedString("ActivityMissionProgress"));
         }
     }
 
