@@ -123,6 +123,7 @@ public class ActivityManager : BaseManager
 
         // 通用时间活动
         LocalUser.Current.ActivityPhoneFareProgress = DB.GetInt("ActivityPhoneFareProgress");
+        LocalUser.Current.OpenActivityPhoneFare = DB.GetInt("OpenActivityPhoneFare");
         InitTimeActivities();
 
         // 每日活动

@@ -3000,6 +3000,11 @@ public class GameLogic : MonoBehaviour
             }
             user.NeedMoveHeadToNextStage = 1;
             DB.SetInt("NeedMoveHeadToNextStage", 1);
+            if (stage >= CustomConfig.OpenActivityPhoneFareStage)
+            {
+                user.OpenActivityPhoneFare = 1;
+                DB.SetInt("OpenActivityPhoneFare", 1);
+            }
         }
         if (user.StageFTUEFinished < stage)
         {

@@ -39,3 +39,37 @@ public class HeartTests
         }
     }
 }
+
+/// <summary>
+/// The unlimited-lives activity: once five stages are won, its start window opens at login, and
+/// after starting it a stage is entered without lives.
+/// </summary>
+public class UnlimitedLivesTests : IClassFixture<PlayerAtTheBossStage>
+{
+    readonly PlayerAtTheBossStage m_player;
+
+    public UnlimitedLivesTests(PlayerAtTheBossStage player)
+    {
+        m_player = player;
+    }
+
+    [Fact]
+    public void StartingTheUnlimitedLivesActivityLetsAStageStartWithoutLives()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            run.Play(GameRun.Script("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
+                "click UIStageInfo/PlayBtn", "frames 150",
+                "swipe Block(5,6) down", "swipe Block(6,5) down", "swipe Block(0,3) right", "swipe Block(1,5) right",
+                "swipe Block(1,6) right", "swipe Block(2,5) right", "swipe Block(5,2) down", "frames 400"));
+            run.Save("Ints", "HeartCount", 0);
+
+            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "screen", "click UIActivityStart/StartBtn",
+                "frames 60", "tap StageButtons/Stage6", "frames 60", "click UIStageInfo/PlayBtn", "frames 150", "screen");
+            string[] screens = screen.Split("NGUIRootUI\n");
+            Assert.Contains("UIActivityStart", screens[1]);
+            Assert.Contains("label MoveStep: 5", screens[2]);
+            Assert.Equal(0, run.SavedInt("HeartCount"));
+        }
+    }
+}
