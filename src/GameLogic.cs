@@ -2676,6 +2676,12 @@ public class GameLogic : MonoBehaviour
         if (groups.Count > 0)
         {
             m_cascade++;
+            if (m_cascade >= 4)
+            {
+                UIBloomingTime blooming = UIWindowManager.Singleton.GetUIWindow<UIBloomingTime>();
+                blooming.ShowBlooming(m_cascade);
+                Timer.AddDelayFunc(1.5f, () => blooming.HideWindow(true));
+            }
             BeginEat(groups, null, null, null);
             return;
         }
@@ -3009,6 +3015,11 @@ public class GameLogic : MonoBehaviour
             }
             user.NeedMoveHeadToNextStage = 1;
             DB.SetInt("NeedMoveHeadToNextStage", 1);
+            if (stage >= CustomConfig.OpenActivityPhoneFareStage)
+            {
+                user.OpenActivityPhoneFare = 1;
+                DB.SetInt("OpenActivityPhoneFare", 1);
+            }
         }
         if (user.StageFTUEFinished < stage)
         {
