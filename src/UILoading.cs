@@ -16,7 +16,7 @@ public class UILoading : UIWindow
     public override void OnCreate()
     {
         base.OnCreate();
-        GetChildComponent<UILabel>("TipText").text = Localization.Get("LoadingHint");
+        GetChildComponent<UILabel>("TipText").text = Localization.Get("LoadingHint") + Localization.Get("SingleTip" + UnityEngine.Random.Range(1, 7));
     }
 
     /// <summary>
