@@ -333,10 +333,12 @@ public class GameLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// Tutorial check after the start effects: a stage with a tutorial runs in the tutorial flow.
+    /// Tutorial check after the start effects: the stage's tutorial becomes the current one, and a
+    /// stage with a tutorial runs in the tutorial flow.
     /// </summary>
     public void CheckFTUE()
     {
+        FtueManager.Instance.LoadStageFtue(FtueManager.FtueType.Character_Introduction);
         if (GameUtil.CheckNeedFTUE())
         {
             m_gameFlow = TGameFlow.EGameState_FTUE;

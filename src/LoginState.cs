@@ -12,6 +12,15 @@ public class LoginState : State
     public static LoginState Instance { get; private set; }
 
     /// <summary>
+    /// The map's tutorial is the current one here.
+    /// </summary>
+    public override void OnEnter()
+    {
+        base.OnEnter();
+        FtueManager.Instance.LoadStageFtue(FtueType.Map);
+    }
+
+    /// <summary>
     /// The stage info of GlobalVars.CurStageNum.
     /// </summary>
     public void PopUpStageInfo()

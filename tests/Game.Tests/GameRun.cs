@@ -10,10 +10,10 @@ using Newtonsoft.Json.Linq;
 /// </summary>
 public class GameRun : IDisposable
 {
-    /// <summary>A new player's first stage, won by two swipes; the map opens after it.</summary>
+    /// <summary>A new player's first stage, its tutorial clicked through and won by two swipes; the map opens after it.</summary>
     public static readonly string[] WinFirstStage =
     {
-        "frames 150", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300",
+        "frames 150", "click UIFTUE/NextBtn", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300",
     };
 
     public readonly string SaveDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
