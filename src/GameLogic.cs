@@ -269,7 +269,8 @@ public class GameLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the game windows for the stage Init set up, starts its music and the first-time hints.
+    /// Shows the game windows for the stage Init set up and the HUD's menu, starts its music and the
+    /// first-time hints.
     /// </summary>
     public void PlayStartEffect()
     {
@@ -291,6 +292,7 @@ public class GameLogic : MonoBehaviour
         UIGameBottom bottom = UIWindowManager.Singleton.GetUIWindow<UIGameBottom>();
         bottom.ShowWindow();
         bottom.AlertTimeOutItem();
+        HudManager.Instance.JustShowMainMenu();
 
         PlayMusic();
         UIBirdHat.HideHatBlock();

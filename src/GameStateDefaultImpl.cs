@@ -27,6 +27,9 @@ public class GameStateDefaultImpl : GameState
         GameHead.Instance.HideWindow(false);
         UIWindowManager.Singleton.GetUIWindow<UIGameBottom>().HideWindow(false);
         UIWindowManager.Singleton.GetUIWindow<UIGameBackground>().HideWindow(false);
+        // The stage's menu goes with it, and the HUD's own menu button comes back.
+        HudManager.Instance.HideAllItem(false);
+        HudManager.Instance.UpdateItems();
         GameArea.SetActive(false);
     }
 

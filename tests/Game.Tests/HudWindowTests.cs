@@ -1,14 +1,14 @@
 using System;
 using Xunit;
 
-/// <summary>A player who has won the first stage and comes back to the map.</summary>
+/// <summary>A player who has won the first stage, gone through the map's tutorial and comes back to the map.</summary>
 public class ReturningPlayer : IDisposable
 {
     public readonly GameRun Run = new GameRun();
 
     public ReturningPlayer()
     {
-        Run.Play(GameRun.WinFirstStage);
+        Run.Play(GameRun.Script(GameRun.WinFirstStage, "click UIFTUE/NextBtn", "frames 50"));
     }
 
     public void Dispose()
@@ -28,13 +28,13 @@ public class HudWindowTests : IClassFixture<ReturningPlayer>
     }
 
     [Theory]
-    [InlineData("UIHud/StoreBtn2", "UIStore")]
+    [InlineData("RightMenu/StoreBtn2", "UIStore")]
     [InlineData("HeartBoard/AddHeartBtn", "UINoMoreHearts")]
-    [InlineData("UIHud/BagBtn", "UIBaggage")]
-    [InlineData("UIHud/SettingBtn", "UISetting")]
-    [InlineData("ArchivementBoard/ArchivementBtn", "UIArchivement")]
+    [InlineData("MainMenuItems/BagBtn", "UIBaggage")]
+    [InlineData("MainMenuItems/SettingBtn", "UISetting")]
+    [InlineData("MainMenuItems/ArchivementBoard/ArchivementBtn", "UIArchivement")]
     [InlineData("MapBoard/MapBtn", "UIBlockerSelector")]
-    [InlineData("UIHud/MyInfoBtn", "UIUserInfo")]
+    [InlineData("MainMenuItems/MyInfoBtn", "UIUserInfo")]
     [InlineData("MissionBoard/MissionBtn", "UIMission")]
     [InlineData("VIPBoard/VIPBtn", "UIVIPAd")]
     [InlineData("FestivalGiftBoard/FestivalGiftBtn", "UIGift")]
@@ -42,7 +42,9 @@ public class HudWindowTests : IClassFixture<ReturningPlayer>
     {
         using (GameRun run = new GameRun(m_player.Run))
         {
-            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "click " + button, "frames 60", "screen");
+            // The map menu's buttons are reached through its main button.
+            string open = button.StartsWith("MainMenuItems/") ? "click MainMenu/MainBtn" : "";
+            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", open, "click " + button, "frames 60", "screen");
             Assert.Contains("Anchor/" + window + "\n", screen.Replace("\r", ""));
         }
     }

@@ -32,7 +32,7 @@ public class PlayJobTests
         using (GameRun run = new GameRun())
         {
             string screen = run.Play(GameRun.Script(GameRun.WinFirstStage, "screen", "click UIFTUE/NextBtn", "frames 50", "screen"));
-            Assert.Contains("UIHud/StoreBtn2", screen);
+            Assert.Contains("RightMenu/StoreBtn2", screen);
             Assert.Contains("label LevelNumber: Level 2", screen);
             Assert.StartsWith("3,0,", run.SavedString("StageStars"));
             Assert.NotEqual("0", run.SavedString("StageScores").Split(',')[0]);
@@ -50,7 +50,7 @@ public class PlayJobTests
             Assert.Contains("button PlayBtn", login);
             string map = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "screen",
                 "tap StageButtons/Stage2", "frames 60", "screen", "click UIStageInfo/PlayBtn", "frames 150", "screen");
-            Assert.Contains("UIHud/StoreBtn2", map);
+            Assert.Contains("RightMenu/StoreBtn2", map);
             Assert.Contains("label LevelNumber: Level 2", map);
             Assert.Contains("label MoveStep: 15", map);
         }
@@ -69,7 +69,7 @@ public class PlayJobTests
             Assert.Contains("label MoveStep: 0", screens[1]);
             Assert.Contains("Buy1Board/GiveUpBtn2", screens[1]);
             Assert.Contains("UIRetry", screens[2]);
-            Assert.Contains("UIHud/StoreBtn2", screens[3]);
+            Assert.Contains("RightMenu/StoreBtn2", screens[3]);
             Assert.StartsWith("3,0,", run.SavedString("StageStars"));
         }
     }

@@ -18,7 +18,7 @@ public class RewardTests : IClassFixture<ReturningPlayer>
         using (GameRun run = new GameRun(m_player.Run))
         {
             string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200",
-                "click ArchivementBoard/ArchivementBtn", "frames 60", "screen",
+                "click MainMenu/MainBtn", "click MainMenuItems/ArchivementBoard/ArchivementBtn", "frames 60", "screen",
                 "click List/Item0/GetRewardBtn", "frames 60", "click List/Item0/GetRewardBtn", "frames 60", "screen");
             string before = screen.Substring(0, screen.IndexOf("UIArchivement\n") + 1);
             string after = screen.Substring(screen.IndexOf("UIArchivement\n") + 1);

@@ -71,7 +71,7 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
                 "click UIStageInfo/PlayBtn", "frames 150", "click UseItem1Btn",
                 "frames 30", "screen", "click UIGetItem/ConfirmBtn", "frames 60", "click UseItem1Btn", "frames 40",
                 "screen", "tap Block(3,3)", "frames 60", "screen");
-            string[] screens = screen.Split("NGUIRootUI\n");
+            string[] screens = screen.Split("UIGameProgress\n");
             Assert.Contains("IntroduceLabel: Hammer", screen);
             Assert.Contains("label UseItem1Btn/FreeItem1: 1", screens[2]);
             Assert.DoesNotContain("FreeItem1", screens[3]);
