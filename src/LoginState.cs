@@ -1,3 +1,5 @@
+using UnityEngine;
+
 /// <summary>
 /// The state of the login screen and the map, and of the screens opened over the map (challenge
 /// list, tree). It opens the map's popups.
@@ -12,12 +14,17 @@ public class LoginState : State
     public static LoginState Instance { get; private set; }
 
     /// <summary>
-    /// The map's tutorial is the current one here.
+    /// Loading ends in this state: entered first as the loading bar fills, it takes the loading
+    /// panel down before the first screen shows. The map's tutorial is the current one here.
     /// </summary>
     public override void OnEnter()
     {
         base.OnEnter();
         FtueManager.Instance.LoadStageFtue(FtueType.Map);
+        if (!Match3Application.Singleton.LoadingFinished)
+        {
+            GameObject.Find("LoadingPanel").SetActive(false);
+        }
     }
 
     /// <summary>
