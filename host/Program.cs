@@ -60,6 +60,10 @@ namespace Host
                     return "";
                 case "screen":
                     return Player.DescribeScreen();
+                case "pause":
+                case "resume":
+                    Player.Pause(command == "pause");
+                    return "";
                 case "click":
                     delivered = Player.Click(path);
                     break;

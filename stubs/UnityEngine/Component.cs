@@ -173,19 +173,20 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Calls this behaviour's parameterless method of that name, public or not, if it has one;
-        /// one that returns an IEnumerator runs as a coroutine. An exception is logged, as the engine does.
+        /// Calls this behaviour's method of that name taking args (none: a parameterless one), public
+        /// or not, if it has one; one that returns an IEnumerator runs as a coroutine. An exception is
+        /// logged, as the engine does.
         /// </summary>
-        internal bool Call(string methodName)
+        internal bool Call(string methodName, params object[] args)
         {
-            MethodInfo method = Find(GetType(), methodName);
+            MethodInfo method = Find(GetType(), methodName, Type.GetTypeArray(args));
             if (method == null)
             {
                 return false;
             }
             try
             {
-                IEnumerator routine = method.Invoke(this, null) as IEnumerator;
+                IEnumerator routine = method.Invoke(this, args) as IEnumerator;
                 if (routine != null)
                 {
                     StartCoroutine(routine);
@@ -198,15 +199,15 @@ namespace UnityEngine
             return true;
         }
 
-        private static MethodInfo Find(Type type, string methodName)
+        private static MethodInfo Find(Type type, string methodName, Type[] types)
         {
-            string key = type.FullName + ":" + methodName;
+            string key = type.FullName + ":" + methodName + "(" + string.Join<Type>(",", types) + ")";
             MethodInfo method;
             if (!s_methods.TryGetValue(key, out method))
             {
                 for (Type t = type; method == null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
-                    method = t.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    method = t.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, types, null);
                 }
                 s_methods[key] = method;
             }

@@ -260,13 +260,20 @@ namespace UnityEngine
         /// <summary>Calls the method of that name on every behaviour of this active object.</summary>
         public void SendMessage(string methodName, SendMessageOptions options)
         {
+            SendMessage(methodName, null, options);
+        }
+
+        /// <summary>Calls the method of that name taking value (if not null) on every behaviour of this active object.</summary>
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            object[] args = value == null ? new object[0] : new object[] { value };
             bool received = false;
             if (activeInHierarchy)
             {
                 foreach (Component component in m_components.ToArray())
                 {
                     MonoBehaviour behaviour = component as MonoBehaviour;
-                    if (behaviour != null && !behaviour.m_destroyed && behaviour.Call(methodName))
+                    if (behaviour != null && !behaviour.m_destroyed && behaviour.Call(methodName, args))
                     {
                         received = true;
                     }

@@ -175,6 +175,18 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// The player leaves the game (paused) or comes back to it: every active behaviour gets
+        /// OnApplicationPause with that value, as the engine sends it.
+        /// </summary>
+        public static void Pause(bool paused)
+        {
+            foreach (GameObject go in SceneObjects())
+            {
+                Deliver(() => go.SendMessage("OnApplicationPause", paused, SendMessageOptions.DontRequireReceiver));
+            }
+        }
+
         /// <summary>The names from the root down to the object, joined by '/'.</summary>
         public static string PathOf(GameObject go)
         {

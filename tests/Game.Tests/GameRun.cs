@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -17,6 +18,9 @@ public class GameRun : IDisposable
     };
 
     public readonly string SaveDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>What the last run logged (its standard error).</summary>
+    public string Log { get; private set; }
 
     public GameRun()
     {
@@ -41,12 +45,14 @@ public class GameRun : IDisposable
         start.Environment["GAME_DATA_DIR"] = SaveDir;
         using (Process process = Process.Start(start))
         {
-            process.ErrorDataReceived += (sender, e) => { };
+            StringBuilder log = new StringBuilder();
+            process.ErrorDataReceived += (sender, e) => { lock (log) { log.AppendLine(e.Data); } };
             process.BeginErrorReadLine();
             process.StandardInput.WriteLine(string.Join("\n", commands));
             process.StandardInput.Close();
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
+            Log = log.ToString().Replace("\r", "");
             return output;
         }
     }

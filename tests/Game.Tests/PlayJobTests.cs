@@ -27,6 +27,17 @@ public class PlayJobTests
     }
 
     [Fact]
+    public void LeavingTheGamePausesItAndComingBackPlaysTheStageMusicAgain()
+    {
+        using (GameRun run = new GameRun())
+        {
+            run.Play("frames 150", "pause", "resume");
+            Assert.Contains("App Paused = True\nAudioController: pause all\nAudioController: stop music GameMusic\n" +
+                "App Paused = False\nAudioController: unpause all\nAudioController: music GameMusic\n", run.Log);
+        }
+    }
+
+    [Fact]
     public void WinningAStageSavesItsStarsAndOpensTheNextFromTheMap()
     {
         using (GameRun run = new GameRun())
