@@ -1161,10 +1161,15 @@ public class HudManager
 
             GameState.Instance.PopUpQuitGameUI(true);
         }
-        else
+        else if (GameEnviroment.Instance.UseSDKQuit)
         {
             // Outside the game modes, the request goes to the ad SDK's exit call.
             GlobalVars.Ads.SDKExit();
+        }
+        else
+        {
+            // Without the SDK's exit dialog, the game's own window asks.
+            BaseApplication.BaseSingleton.mCurGameState.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIQuitConfirm>());
         }
     }
         

@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>A player who has won the first stage, gone through the map's tutorial and comes back to the map.</summary>
@@ -46,6 +47,19 @@ public class HudWindowTests : IClassFixture<ReturningPlayer>
             string open = button.StartsWith("MainMenuItems/") ? "click MainMenu/MainBtn" : "";
             string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", open, "click " + button, "frames 60", "screen");
             Assert.Contains("Anchor/" + window + "\n", screen.Replace("\r", ""));
+        }
+    }
+
+    [Fact]
+    public void OutOnTheMapAsksFirstThenGoesBackOrQuits()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            string[] ask = { "frames 200", "click UILogin/PlayBtn", "frames 200", "click MainMenu/MainBtn", "click MainMenuItems/OutBtn", "frames 60" };
+            string screens = run.Play(GameRun.Script(ask, "screen", "click UIQuitConfirm/CancelBtn", "frames 60", "screen"));
+            Assert.Single(Regex.Matches(screens.Replace("\r", ""), "/UIQuitConfirm\n"));
+            run.Play(GameRun.Script(ask, "click UIQuitConfirm/ConfirmBtn", "frames 60"));
+            Assert.Contains("Application.Quit", run.Log);
         }
     }
 }
