@@ -226,6 +226,8 @@ public class GameLogic : MonoBehaviour
         {
             GlobalVars.CurStageData = StageData.LoadStageData(GlobalVars.CurStageNum);
         }
+        // The comic counts the play it starts: a new player's first stage, before any map is made.
+        bool countedByComic = PlayingStageData == null && MapController.Instance == null;
         PlayingStageData = GlobalVars.CurStageData.CreatePlayingData();
         m_random = new MyRandom(PlayingStageData.Seed);
         if (PlayingStageData.StepLimit > 0)
@@ -263,7 +265,10 @@ public class GameLogic : MonoBehaviour
         RefreshBlockCollectFlag();
         InitWindows();
         BindInput();
-        LocalUser.Current.GameStatistics.GetStageStatistics().StartPlay();
+        if (!countedByComic)
+        {
+            LocalUser.Current.GameStatistics.GetStageStatistics().StartPlay();
+        }
         m_idleTime = 0;
         m_phase = Phase.Idle;
     }

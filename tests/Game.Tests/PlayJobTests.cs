@@ -1,3 +1,4 @@
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
@@ -23,6 +24,7 @@ public class PlayJobTests
             Assert.Contains("UIGameProgress", screen);
             Assert.Contains("label MoveStep: 10", screen);
             Assert.Equal(4, run.SavedInt("HeartCount"));
+            Assert.Equal(1, (int)JObject.Parse(run.SavedString("GameStatistics"))["Stages"]["1"]["PlayCount"]);
         }
     }
 
