@@ -59,7 +59,11 @@ namespace Host
                     Player.Frames(int.Parse(path));
                     return "";
                 case "screen":
-                    return Player.DescribeScreen();
+                    return "== screen ==\n" + Player.DescribeScreen();
+                case "pause":
+                case "resume":
+                    Player.Pause(command == "pause");
+                    return "";
                 case "click":
                     delivered = Player.Click(path);
                     break;

@@ -226,6 +226,8 @@ public class GameLogic : MonoBehaviour
         {
             GlobalVars.CurStageData = StageData.LoadStageData(GlobalVars.CurStageNum);
         }
+        // The comic counts the play it starts: a new player's first stage, before any map is made.
+        bool countedByComic = PlayingStageData == null && MapController.Instance == null;
         PlayingStageData = GlobalVars.CurStageData.CreatePlayingData();
         m_random = new MyRandom(PlayingStageData.Seed);
         if (PlayingStageData.StepLimit > 0)
@@ -263,13 +265,17 @@ public class GameLogic : MonoBehaviour
         RefreshBlockCollectFlag();
         InitWindows();
         BindInput();
-        LocalUser.Current.GameStatistics.GetStageStatistics().StartPlay();
+        if (!countedByComic)
+        {
+            LocalUser.Current.GameStatistics.GetStageStatistics().StartPlay();
+        }
         m_idleTime = 0;
         m_phase = Phase.Idle;
     }
 
     /// <summary>
-    /// Shows the game windows for the stage Init set up, starts its music and the first-time hints.
+    /// Shows the game windows for the stage Init set up and the HUD's menu, starts its music and the
+    /// first-time hints.
     /// </summary>
     public void PlayStartEffect()
     {
@@ -297,6 +303,7 @@ public class GameLogic : MonoBehaviour
         UIGameBottom bottom = UIWindowManager.Singleton.GetUIWindow<UIGameBottom>();
         bottom.ShowWindow();
         bottom.AlertTimeOutItem();
+        HudManager.Instance.JustShowMainMenu();
 
         PlayMusic();
         UIBirdHat.HideHatBlock();
@@ -339,10 +346,12 @@ public class GameLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// Tutorial check after the start effects: a stage with a tutorial runs in the tutorial flow.
+    /// Tutorial check after the start effects: the stage's tutorial becomes the current one, and a
+    /// stage with a tutorial runs in the tutorial flow.
     /// </summary>
     public void CheckFTUE()
     {
+        FtueManager.Instance.LoadStageFtue(FtueManager.FtueType.Character_Introduction);
         if (GameUtil.CheckNeedFTUE())
         {
             m_gameFlow = TGameFlow.EGameState_FTUE;

@@ -28,6 +28,9 @@ public class GameStateDefaultImpl : GameState
         UIWindowManager.Singleton.GetUIWindow<UIGameBottom>().HideWindow(false);
         UIWindowManager.Singleton.GetUIWindow<UIGameBackground>().HideWindow(false);
         UIWindowManager.Singleton.GetUIWindow<UIGameEndAnim>().HidelAnim();
+        // The stage's menu goes with it, and the HUD's own menu button comes back.
+        HudManager.Instance.HideAllItem(false);
+        HudManager.Instance.UpdateItems();
         GameArea.SetActive(false);
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -10,14 +11,17 @@ using Newtonsoft.Json.Linq;
 /// </summary>
 public class GameRun : IDisposable
 {
-    /// <summary>A new player's first stage, won by two swipes; the map opens after it and its first area's story is read.</summary>
+    /// <summary>A new player's first stage, its tutorial clicked through and won by two swipes; the map opens after it and its first area's story is read.</summary>
     public static readonly string[] WinFirstStage =
     {
-        "frames 150", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300",
+        "frames 150", "click UIFTUE/NextBtn", "swipe Block(3,0) left", "frames 80", "swipe Block(6,5) down", "frames 300",
         "click UIStory/Dialog", "frames 20", "click UIStory/Dialog", "frames 150",
     };
 
     public readonly string SaveDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+
+    /// <summary>What the last run logged (its standard error).</summary>
+    public string Log { get; private set; }
 
     public GameRun()
     {
@@ -42,12 +46,14 @@ public class GameRun : IDisposable
         start.Environment["GAME_DATA_DIR"] = SaveDir;
         using (Process process = Process.Start(start))
         {
-            process.ErrorDataReceived += (sender, e) => { };
+            StringBuilder log = new StringBuilder();
+            process.ErrorDataReceived += (sender, e) => { lock (log) { log.AppendLine(e.Data); } };
             process.BeginErrorReadLine();
             process.StandardInput.WriteLine(string.Join("\n", commands));
             process.StandardInput.Close();
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
+            Log = log.ToString().Replace("\r", "");
             return output;
         }
     }

@@ -66,7 +66,7 @@ public class UnlimitedLivesTests : IClassFixture<PlayerAtTheBossStage>
 
             string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "screen", "click UIActivityStart/StartBtn",
                 "frames 60", "tap StageButtons/Stage6", "frames 60", "click UIStageInfo/PlayBtn", "frames 150", "screen");
-            string[] screens = screen.Split("NGUIRootUI\n");
+            string[] screens = screen.Split("== screen ==\n");
             Assert.Contains("UIActivityStart", screens[1]);
             Assert.Contains("label MoveStep: 5", screens[2]);
             Assert.Equal(0, run.SavedInt("HeartCount"));

@@ -72,7 +72,7 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
                 "click UIStageInfo/PlayBtn", "frames 150", "click UseItem1Btn",
                 "frames 30", "screen", "click UIGetItem/ConfirmBtn", "frames 60",
                 "screen", "tap Block(3,3)", "frames 60", "screen");
-            string[] screens = screen.Split("NGUIRootUI\n");
+            string[] screens = screen.Split("== screen ==\n");
             Assert.Contains("IntroduceLabel: Hammer", screen);
             Assert.Contains("label UseItem1Btn/FreeItem1: 1", screens[2]);
             Assert.DoesNotContain("FreeItem1", screens[3]);
@@ -89,7 +89,7 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
             string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
                 "click UIStageInfo/PlayBtn", "frames 150", "click UseItem1Btn", "frames 30", "click UIGetItem/ConfirmBtn",
                 "frames 60", "screen", "click ItemAlertBoard/CancelBtn", "frames 40", "screen");
-            string[] screens = screen.Split("NGUIRootUI\n");
+            string[] screens = screen.Split("== screen ==\n");
             Assert.Contains("label ItemAlertBoard/ItemText: Tap a block to break it.", screens[1]);
             Assert.DoesNotContain("ItemAlertBoard", screens[2]);
             Assert.Contains("label UseItem1Btn/FreeItem1: 1", screens[2]);
@@ -104,7 +104,7 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
             string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "tap StageButtons/Stage5", "frames 60",
                 "click UIStageInfo/PlayBtn", "frames 150", "click PreGameItemBtn", "frames 30", "click Item2", "frames 30",
                 "click UIGetItem/ConfirmBtn", "frames 60", "screen", "click UIPreGameItem/ConfirmBtn", "frames 60", "screen");
-            string[] screens = screen.Split("NGUIRootUI\n");
+            string[] screens = screen.Split("== screen ==\n");
             Assert.Contains("label Body/List/Item2/ItemIcon/ItemNum: 1", screens[1]);
             Assert.Contains("label Body/List/Item2/DesTxt: Start the stage with 5 more moves.", screens[1]);
             Assert.Contains("label MoveStep: 17", screens[2]);
