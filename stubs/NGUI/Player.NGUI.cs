@@ -90,7 +90,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Adds the lines of t and of the active objects under it to their groups; relative is the
+        /// Adds the lines of t and of the active objects under it (not shrunk to nothing) to their groups; relative is the
         /// path from the group's object to t, empty when t is that object (its name is used then).
         /// </summary>
         private static void Describe(Transform t, GameObject group, string relative,
@@ -116,7 +116,7 @@ namespace UnityEngine
             for (int i = 0; i < t.childCount; i++)
             {
                 Transform child = t.GetChild(i);
-                if (child.gameObject.activeSelf)
+                if (child.gameObject.activeSelf && child.localScale != Vector3.zero)
                 {
                     string childPath = relative.Length == 0 ? child.name : relative + "/" + child.name;
                     Describe(child, group, childPath, order, groups);

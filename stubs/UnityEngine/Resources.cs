@@ -1,6 +1,7 @@
 // Stands in for the Unity engine: Resources.Load (shipped data as TextAsset, else a blank placeholder prefab).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -19,6 +20,7 @@ namespace UnityEngine
         /// A view the game needs is shipped as Resources/path.prefab: one line a child, its path and
         /// then the names of the engine or NGUI components it carries ("StageButtons/Stage1 BoxCollider"),
         /// and "inactive" for a child the prefab keeps hidden; made in that order on the placeholder.
+        /// "name=x,y,z" after a component sets that Vector3 of it ("TweenScale from=0,0,0 to=1,1,1").
         /// </summary>
         public static Object Load(string path)
         {
@@ -62,6 +64,7 @@ namespace UnityEngine
                     continue;
                 }
                 GameObject child = prefab.transform.Find(parts[0]).gameObject;
+                Component component = null;
                 for (int i = 1; i < parts.Length; i++)
                 {
                     if (parts[i] == "inactive")
@@ -69,8 +72,15 @@ namespace UnityEngine
                         child.SetActive(false);
                         continue;
                     }
+                    int equals = parts[i].IndexOf('=');
+                    if (equals > 0)
+                    {
+                        float[] xyz = Array.ConvertAll(parts[i].Substring(equals + 1).Split(','), v => float.Parse(v, CultureInfo.InvariantCulture));
+                        component.GetType().GetProperty(parts[i].Substring(0, equals)).SetValue(component, new Vector3(xyz[0], xyz[1], xyz[2]));
+                        continue;
+                    }
                     Type type = typeof(Resources).Assembly.GetType("UnityEngine." + parts[i]) ?? typeof(Resources).Assembly.GetType(parts[i], true);
-                    child.AddComponent(type);
+                    component = child.AddComponent(type);
                 }
             }
         }
