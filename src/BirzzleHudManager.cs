@@ -832,7 +832,7 @@ public class BirzzleHudManager : HudManager
 
                                 m_isFlying = false;
 
-                                m_mainMenu.gameObject.SetActive(false);
+                                m_mainMenu.gameObject.SetActive(m_bShowMainMenu);
                             });
                         }
 

@@ -49,6 +49,7 @@ public class UIActivityStart : UIWindow
 			
 			Timer.AddDelayFunc (0.5f, delegate{
 				LoginState.Instance.ClosePopUpWindow(true);
+				HudManager.Instance.ShowMapItems();
 			});
 		});
     }

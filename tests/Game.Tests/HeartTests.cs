@@ -65,10 +65,13 @@ public class UnlimitedLivesTests : IClassFixture<PlayerAtTheBossStage>
             run.Save("Ints", "HeartCount", 0);
 
             string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "screen", "click UIActivityStart/StartBtn",
-                "frames 60", "tap StageButtons/Stage6", "frames 60", "click UIStageInfo/PlayBtn", "frames 150", "screen");
+                "frames 60", "screen", "tap StageButtons/Stage6", "frames 60", "click UIStageInfo/PlayBtn", "frames 150", "screen");
             string[] screens = screen.Split("== screen ==\n");
             Assert.Contains("UIActivityStart", screens[1]);
-            Assert.Contains("label MoveStep: 5", screens[2]);
+            // The map's HUD is whole again once the window has closed.
+            Assert.Contains("UIHud/MainMenu/MainBtn\n", screens[2]);
+            Assert.Contains("RightMenu/StoreBtn2\n", screens[2]);
+            Assert.Contains("label MoveStep: 5", screens[3]);
             Assert.Equal(0, run.SavedInt("HeartCount"));
         }
     }

@@ -146,4 +146,22 @@ public class StageTypeTests : IClassFixture<PlayerAtTheBossStage>
             Assert.StartsWith("1,0,", run.SavedString("GuildRewardState"));
         }
     }
+
+    [Fact]
+    public void TheSecondDaysRewardFliesIntoTheBagAndTheMapMenuStays()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            // The first day's reward was taken yesterday.
+            run.Save("Ints", "DailyGetRewardDay", int.Parse(DateTime.Now.AddDays(-1).ToString("yyMMdd")));
+
+            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "click UIDailyRewards/OKBtn", "frames 400",
+                "screen", "click MainMenu/MainBtn", "click MainMenuItems/BagBtn", "frames 60", "screen");
+            string[] screens = screen.Split("== screen ==\n");
+            Assert.Contains("UIHud/MainMenu/MainBtn\n", screens[1]);
+            Assert.Contains("RightMenu/StoreBtn2\n", screens[1]);
+            Assert.Contains("label Item0/ItemName: Hammer", screens[2]);
+            Assert.Equal(1, run.SavedInt("DailyRewardedDay"));
+        }
+    }
 }
