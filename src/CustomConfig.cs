@@ -188,8 +188,8 @@ public class CustomConfig
 			CapsConfig.MapAreaEndPoszArray = new float[array.Length];
 			for (int i = 0; i < CapsConfig.MapAreaEndPoszArray.Length; i++)
 			{
-				// System.Convert.ToSingle parses using the current culture.
-				CapsConfig.MapAreaEndPoszArray[i] = System.Convert.ToSingle(array[i]);
+				// Parsed with the invariant culture, so '.' is the decimal separator.
+				CapsConfig.MapAreaEndPoszArray[i] = System.Convert.ToSingle(array[i], System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 		// Always exactly three entries, read from keys ActivityMissionDesc1 to
