@@ -183,8 +183,8 @@ public class FlyEffectManager
     /// <summary>
     /// Returns a stopped, inactive particle for name, taken from the free list first, then cloned
     /// from the sample, and as a last resort loaded from Resources. It returns null when the
-    /// resource is missing. Clones of a sample already carry Factor3D scaling and are scaled again
-    /// here.
+    /// resource is missing. Clones of a sample already carry Factor3D scaling and are not scaled
+    /// again here.
     /// </summary>
     public ParticleSystem GetAPartile(string name, Transform trans)
     {
@@ -211,7 +211,8 @@ public class FlyEffectManager
         else
         {
             GameObject sample;
-            if (this.m_partilceSamples.TryGetValue(name, out sample))
+            bool fromSample = this.m_partilceSamples.TryGetValue(name, out sample);
+            if (fromSample)
             {
                 gameObject = GameObject.Instantiate(sample);
                 if (trans != null)
@@ -241,8 +242,11 @@ public class FlyEffectManager
             foreach (ParticleSystem parSys in componentsInChildren)
             {
                 parSys.Stop();
-                parSys.startSize *= BaseApplication.BaseSingleton.Factor3D;
-                parSys.startSpeed *= BaseApplication.BaseSingleton.Factor3D;
+                if (!fromSample)
+                {
+                    parSys.startSize *= BaseApplication.BaseSingleton.Factor3D;
+                    parSys.startSpeed *= BaseApplication.BaseSingleton.Factor3D;
+                }
             }
             gameObject.SetActive(false);
         }
@@ -683,6 +687,7 @@ public class FlyEffectManager
 						else if (data.tweenParticleTime > 0f && data.tweenParticle != null && time > data.startTime + data.tweenParticleTime)
 						{
 							data.tweenParticle.gameObject.SetActive(true);
+							data.tweenParticleTime = 0f;
 						}
 						else if (data.callbackTime > 0f && data.action != null && time > data.startTime + data.callbackTime)
 						{
@@ -968,6 +973,8 @@ public class FlyEffectManager
             gameObject.transform.localPosition = Vector3.zero;
             item.trans = gameObject.transform;
             item.sprite = UI_Extensions.FindChild<UISprite>(gameObject.transform, "UISingle");
+            item.shadow = UI_Extensions.FindChild<UISprite>(gameObject.transform, "UISingleShadow");
+            item.shadowScaleTweener = item.shadow.GetComponent<TweenScale>();
             item.posTweener = gameObject.GetComponent<TweenPosition>();
             item.curvePosTweener = item.sprite.GetComponent<TweenPosition>();
             item.scaleTweener = item.sprite.GetComponent<TweenScale>();
@@ -1214,8 +1221,9 @@ public class FlyEffectManager
         freeFlyEffect.curSpeed = attractor.startSpeed;
         freeFlyEffect.action = action;
         freeFlyEffect.effectCase = EffectCase.AttractorReverse;
-        // A 0.3 s tail lets the particle trail fade before removal.
-        freeFlyEffect.effectWaitTime = 0.3f;
+        // The wait starts at zero; Update sets the tail on arrival so the particle trail fades
+        // before removal.
+        freeFlyEffect.effectWaitTime = 0f;
         this.m_effectList.Add(freeFlyEffect);
         this.NeedWaitFlyingToCheckStageFinish = false;
     }
@@ -2111,7 +2119,7 @@ public class FlyEffectManager
             freeFlyEffect.startTime = Timer.GetGameTimeSinceStartUp();
         }
         freeFlyEffect.effectCase = EffectCase.TweenerFly;
-        freeFlyEffect.lifeTime = duration;
+        freeFlyEffect.lifeTime = duration + startDelay;
         freeFlyEffect.attractor = null;
         this.m_effectList.Add(freeFlyEffect);
     }
