@@ -21,8 +21,8 @@ public class FramedSprite : MonoBehaviour {
 	void Start () {
 		m_sprite = GetComponent<UISprite>();
 		m_lastFrameTime = Timer.GetSysTimeSinceStartUp();
-		// Starts at a random frame from 0 to 7 so several copies are out of step.
-		curFrame = Random.Range(0, 8);
+		// Looping copies start at a random frame from 0 to 7 so several copies are out of step.
+		curFrame = bLoop ? Random.Range(0, 8) : 0;
 		defaultSprite = prefix + "4";
 	}
 
