@@ -192,6 +192,11 @@ public class GPPluginNewBinding : MonoBehaviour
 
 	public void PlayVideo(System.Action callBack)
 	{
+		if (_plugin == null) {
+			Debug.Log("_plugin not found");
+			return;
+		}
+
 		// The callback is stored before the Java call so OnGetVideoReward can find it.
 		m_playVideoCallback = callBack;
 		_plugin.Call("PlayVideo");
