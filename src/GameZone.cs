@@ -134,7 +134,7 @@ public class GameZone
         m_showingGridFlashLish.Clear();
 
         // BirdScale runs from 1.12 to 1.04 as StageAvailableCount goes from 5 to 20. Example: a
-        // count of 12.5 gives Lerp(1.04, 1.12, 0.5) = 1.08. Counts below 5 give 1.12 and counts
+        // count of 12.5 gives Lerp(1.12, 1.04, 0.5) = 1.08. Counts below 5 give 1.12 and counts
         // above 20 give 1.04.
         if (LocalUser.Current.StageAvailableCount < 5)
         {
@@ -147,7 +147,7 @@ public class GameZone
         }
         else
         {
-            BirdScale = Mathf.Lerp(1.04f, 1.12f, (LocalUser.Current.StageAvailableCount - 5) / 15f);
+            BirdScale = Mathf.Lerp(1.12f, 1.04f, (LocalUser.Current.StageAvailableCount - 5) / 15f);
         }
         Debug.Log("BirdScale = "+BirdScale);
         this.m_type = (int)PlayingStageData.GetStageType();
@@ -158,9 +158,10 @@ public class GameZone
             m_type = (int)MapType.MAP_DEFAULT;
         }
 
-        // m_fishGrids is allocated only when the stage has bears. On other stages it stays null,
-        // or holds whatever the last bear stage left, so code that reads it must check for null
+        // m_fishGrids is allocated only when the stage has bears. On other stages it is null,
+        // so code that reads it must check for null
         // first.
+        m_fishGrids = null;
         if (PlayingStageData.BearCount > 0)
         {
             m_fishGrids = new bool[m_grids.GetLength(0), m_grids.GetLength(1)];
@@ -2049,7 +2050,7 @@ public class GameZone
                     m_gridBackImage[x,y].IsHighLight = false;
                     if (m_gridBackImage[x, y].layer0 != null)
                     {
-                        m_gridBackImage[x, y].layer0.depth = (y * 10) + 1;
+                        m_gridBackImage[x, y].layer0.depth = 1;
                         if (PlayingStageData.CheckGridFlag(x, y, GridFlag.Jelly))
                         {
                             if (!m_gridBackImage[x, y].hasFish)
