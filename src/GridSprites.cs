@@ -186,6 +186,7 @@ public class GridSprites {
         {
             MonoBehaviour.Destroy(bigGrid.gameObject);
             bigGrid = null;
+            m_bigGrids.Clear();
         }
         if (layerFlash != null)
         {
