@@ -1249,6 +1249,9 @@ public class HudManager
 		List<PurchasedItem> items = new List<PurchasedItem> ();
 		List<Transform> transforms = new List<Transform> ();
 		List<int> nums = new List<int> ();
+		bool submitReward = m_submitReward;
+		string rewardItemType = m_rewardItemType;
+		string rewardItemName = m_rewardItemName;
         for (int i = 0; i < rewards.Items.Count; i++)
         {
 			// Gives each delayed lambda its own copy of the loop index, so every lambda reads its
@@ -1261,10 +1264,10 @@ public class HudManager
 					Instance.PlayFlyEffect(HudFlyEffect.Gold, trans[i], rewards.Items[i].Value);
 					Timer.AddDelayFunc (goldDelayTime, ()=>{
 						PaymentManager.GetInstance().AddCoins(rewards.Items[index].Value, true);
-						if (m_submitReward)
+						if (submitReward)
 						{
 							if(GameEnviroment.Instance.EnableGA)
-								GA_Wrapper.AddResourceEvent(GAResourceFlowType.Source, "Coins", rewards.Items[index].Value, m_rewardItemType, m_rewardItemName);
+								GA_Wrapper.AddResourceEvent(GAResourceFlowType.Source, "Coins", rewards.Items[index].Value, rewardItemType, rewardItemName);
 						}
 					});
                     break;
@@ -1273,10 +1276,10 @@ public class HudManager
 					Instance.PlayFlyEffect(HudFlyEffect.PetPoint, trans[i], rewards.Items[i].Value);
 					Timer.AddDelayFunc (goldDelayTime, ()=>{
 						PetManager.Singleton.AddPetPoint(rewards.Items[index].Value);
-						if (m_submitReward)
+						if (submitReward)
 						{
 							if(GameEnviroment.Instance.EnableGA)
-								GA_Wrapper.AddResourceEvent(GAResourceFlowType.Source, "PetPoint", rewards.Items[index].Value, m_rewardItemType, m_rewardItemName);
+								GA_Wrapper.AddResourceEvent(GAResourceFlowType.Source, "PetPoint", rewards.Items[index].Value, rewardItemType, rewardItemName);
 						}
 					});
                     break;
