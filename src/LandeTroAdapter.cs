@@ -74,8 +74,7 @@ public class LandeTroAdapter : AdsAdapter
 	public override void ShowGiftAd(System.Action callBack)
 	{
 		base.ShowGiftAd(callBack);
-		// Gift ads are shown through the video slot, but DoIsGiftAdAvailable checks the Insert
-		// slot.
+		// Gift ads are shown through the video slot, which DoIsGiftAdAvailable also checks.
 		MBSingleton<TelviDor>.Instance.ShowVideoAd();
 	}
 
@@ -97,7 +96,7 @@ public class LandeTroAdapter : AdsAdapter
 
 	public override bool DoIsGiftAdAvailable()
 	{
-		return MBSingleton<TelviDor>.Instance.FindState(TelviDor.AdType.Insert, TelviDor.AdState.Loaded);
+		return MBSingleton<TelviDor>.Instance.FindState(TelviDor.AdType.Video, TelviDor.AdState.Loaded);
 	}
 
 	public override bool DoCanPlayVideo()
