@@ -91,6 +91,9 @@ public class MissionManager : BaseManager {
 		
 		while (SkipOfflineMission()){};
 		
+		m_curMissionProgress = 0;
+		m_curMissionFinished = false;
+		DB.SetInt("CurMissionProgress", m_curMissionProgress);
 		DB.SetInt("CurMission", LocalUser.Current.CurMission);
 	}
 	
