@@ -146,10 +146,11 @@ public class TelviDor : MBSingleton<TelviDor>
                 m_adParameters[adPlatform][adType].state = AdState.Error;
                 OnAdError(adPlatform, adType);
                 break;
-            // The Reward code only records the state and does not call OnAdReward, so OnReward
-            // subscribers are not notified from this path.
+            // The Reward code records the state and calls OnAdReward, so OnReward subscribers
+            // are notified from this path.
             case "10007":
                 m_adParameters[adPlatform][adType].state = AdState.Reward;
+                OnAdReward(adPlatform, adType);
                 break;
         }
     }
@@ -299,9 +300,9 @@ public class TelviDor : MBSingleton<TelviDor>
         {
             // A request that has gone more than 30 seconds without an answer is treated as lost:
             // its state drops back to None so a new load can be sent. Example: request sent at
-            // 100s, checked at 131s, 31 > 30, so it reloads. This also clears a Loaded state older
-            // than 30 seconds, so an ad that has been ready that long is requested again.
-            if (Timer.GetSysTimeSinceStartUp() - m_adParameters[sdk][adtype].requestStartTime > 30f)
+            // 100s, checked at 131s, 31 > 30, so it reloads. A Loaded state is kept however old
+            // it is.
+            if (m_adParameters[sdk][adtype].state == AdState.Requesting && Timer.GetSysTimeSinceStartUp() - m_adParameters[sdk][adtype].requestStartTime > 30f)
             {
                 m_adParameters[sdk][adtype].state = AdState.None;
             }
