@@ -458,7 +458,7 @@ public class TimeStageManager : BaseManager
 
         if (RewardIndex == -1)
         {
-            result = true;
+            result = FinishedStageIndex > -1;
         }
         else if (RewardIndex >= 0 && RewardIndex < FinishedStageIndex)
         {
