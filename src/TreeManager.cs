@@ -359,6 +359,8 @@ public class TreeManager
         if (reward.Items.Count > 0 && reward.Items[0].Type == GameRewardType.PetPoint)
         {
             HudManager.Instance.SetShowItem(false, false, false, true, false, false, false);
+            SaveRewardState(rewardStateIndex);
+            if (type == TreeFunctionType.TimedItem) SaveRewardTime(rewardStateIndex);
             Timer.AddDelayFunc(0.5f, ()=> {
                 _GetReward(trans, type, reward,  rewardStateIndex);
                 cb();
