@@ -20,7 +20,10 @@ public class UIActivityPhoneFare : UIWindow
         AddChildComponentMouseClick("ConfirmBtn", ()=>
         {
             // Each completed mission is worth 6 units of credit, so progress 3 shows 18.
-            UIActivityPhoneFareExchange.Show(false, LocalUser.Current.ActivityPhoneFareProgress * 6);
+            // Progress beyond the ladder length marks an exchange that has already been made.
+            int progress = LocalUser.Current.ActivityPhoneFareProgress;
+            if (progress > m_items.Length) return;
+            UIActivityPhoneFareExchange.Show(false, progress * 6);
         });
         AddChildComponentMouseClick("CancelBtn", () =>
         {
@@ -99,7 +102,7 @@ public class UIActivityPhoneFare : UIWindow
             m_restDay.text = Localization.Get("Txt1Hour");
         }
 
-        m_phoneFareTotal.text = (m_lastProgress * 6).ToString();
+        m_phoneFareTotal.text = (Mathf.Min(m_lastProgress, m_items.Length) * 6).ToString();
     }
 
     public override void OnHide()
