@@ -72,6 +72,7 @@ public class UIActivityPhoneFareExchange : UIWindow
         // The button always starts disabled. It is only enabled again by the next edit to either
         // input.
         m_confirmBtn.isEnabled = false;
+        m_cancleBtn.isEnabled = true;
         m_phoneFareTotal.text = m_money.ToString();
         // The exchange hint is only shown for the event path.
         m_phoneFareExchangeHint.gameObject.SetActive(!m_isMission);
@@ -137,7 +138,7 @@ public class UIActivityPhoneFareExchange : UIWindow
 
     /// <summary>
     /// Both buttons stay disabled while the upload is pending. This blocks double submission and
-    /// backing out mid-request. NeedInternet is the only place that re-enables them.
+    /// backing out mid-request. NeedInternet re-enables them on failure, and OnShow re-enables Cancel.
     /// </summary>
     void OnConfirm()
     {
