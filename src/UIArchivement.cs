@@ -276,7 +276,7 @@ public class UIArchivement : UIWindowDelayShow
             {
                 //HACK 制空误判为3
                 System.Int32 getnum = data.getNum;
-                if (getnum > 3) getnum = 3;
+                if (getnum > data.targets[data.currentProgress]) getnum = data.targets[data.currentProgress];
                 labelTarget.text = getnum + "/" + data.targets[data.currentProgress];
             }
             progress.gameObject.SetActive(true);
