@@ -202,6 +202,8 @@ public class UIBlockerSelector : UIWindow
     private Transform m_openGiftEffect;
     private Transform m_hand;
     private UIButton m_prizeBtn;
+    private int m_rewardIndex = -1;
+    private bool m_prizeClickAdded = false;
 
     private System.Collections.Generic.List<Transform> m_rewards = new System.Collections.Generic.List<Transform>();
     private UIButton m_leftBtn;
@@ -337,17 +339,23 @@ public class UIBlockerSelector : UIWindow
     {
         m_openRewardBoard.gameObject.SetActive(true);
         m_hand.gameObject.SetActive(true);
-        // A new click handler is added every time a reward opens; the claim state is set to 1 and
-        // saved only inside the gift bag callback, after the one-second delay.
+        // The click handler is added the first time a reward opens and claims the latest opened
+        // reward; the claim state is set to 1 and saved only inside the gift bag callback, after
+        // the one-second delay.
+        m_rewardIndex = reward_index;
+        if (m_prizeClickAdded)
+            return;
+        m_prizeClickAdded = true;
         UIToolkits.AddChildComponentMouseClick(m_prizeBtn.gameObject, delegate()
         {
+            int index = m_rewardIndex;
             m_prizeBtn.gameObject.SetActive(false);
             m_openGiftEffect.gameObject.SetActive(true);
             m_hand.gameObject.SetActive(false);
 
             Timer.AddDelayFunc(1, delegate() {
-                UIGetGiftBag.Pop(CustomConfig.MapGuildReward[reward_index], delegate() {
-                        LocalUser.Current.MapGuildRewardState[reward_index] = 1;
+                UIGetGiftBag.Pop(CustomConfig.MapGuildReward[index], delegate() {
+                        LocalUser.Current.MapGuildRewardState[index] = 1;
                         DB.SetIntArray("MapGuildRewardState", LocalUser.Current.MapGuildRewardState);
                     }
                 );
