@@ -70,6 +70,7 @@ public class UIChallengeReward : UIWindow
                     CloudStore.Instance.CurrentUser.ChallengeFriendPoint = petpoint; ;
                     CloudStore.Instance.CurrentUser.PeriodRankScore = reputation1;
                     UIMessageBox.Show("网络连接出错,请重试!");
+                    GetChildComponent<UIButton>("ConfirmBtn").isEnabled = true;
                 });
 
                 // This runs right after the upload starts, without waiting for it to succeed.
