@@ -89,7 +89,7 @@ public class UIChallengeRoomList : UIWindow
             UIWindowManager.Singleton.GetUIWindow<UIChallengeList>().InitCloudData();
             Timer.AddDelayFunc(() =>
             {
-                // The wait ends only on Succeed, and both Failed and every other state keep it
+                // The wait ends on Succeed or Failed, and every other state keeps it
                 // waiting.
                 if (RankManager.Singleton.CurLoadingState == RankManager.LoadingState.Succeed)
                 {
@@ -99,7 +99,7 @@ public class UIChallengeRoomList : UIWindow
                 {
                     if (RankManager.Singleton.CurLoadingState == RankManager.LoadingState.Failed)
                     {
-                        return false;
+                        return true;
                     }
 
                     return false;
@@ -141,9 +141,9 @@ public class UIChallengeRoomList : UIWindow
             {
                 isBusy.spriteName = "WT_Room_color-r";
             }
-            // This sits inside the three-player loop, so the same click handler is added three
-            // times to one button.
-            UIToolkits.AddChildComponentMouseClick(join.gameObject, () =>
+            // This sits inside the three-player loop, so the click handler is added only on the
+            // first pass.
+            if (i == 0) UIToolkits.AddChildComponentMouseClick(join.gameObject, () =>
             {
                 // If the player has already challenged today, a warning has to be confirmed before
                 // changing room.
