@@ -76,9 +76,16 @@ public class UIFriendsRequest : UIWindow
                 if(m_select[i])
                 {
                     CloudFriendData fd = m_listFriendData[i];
-                    // Sets a 24-hour wait (86400 seconds) before this friend shows up again; only
-                    // RequestHeartTime is set, even for help requests.
-                    fd.RequestHeartTime = GlobalVars.ServerTime.AddSeconds(86400);
+                    // Sets a 24-hour wait (86400 seconds) before this friend shows up again, on
+                    // the wait time that matches the request type.
+                    if (m_type == 1)
+                    {
+                        fd.RequestHelpTime = GlobalVars.ServerTime.AddSeconds(86400);
+                    }
+                    else
+                    {
+                        fd.RequestHeartTime = GlobalVars.ServerTime.AddSeconds(86400);
+                    }
                     fd.Save((d, state) =>
                     {
                         // The message is sent only after the save succeeds, so a failed save sends
@@ -134,7 +141,12 @@ public class UIFriendsRequest : UIWindow
         //刷新好友头像
         if (CloudLoginManager.Instance.CurrLoginState != KiiLoginState.LoginSuccess)
         {
-            // Without a login there is nothing to list; the slots keep their last state.
+            // Without a login there is nothing to list; the slots keep their last look, but
+            // nothing stays selected.
+            for (int i = 0; i < m_select.Length; i++)
+            {
+                m_select[i] = false;
+            }
             return;
         }
 
