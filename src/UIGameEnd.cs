@@ -727,7 +727,7 @@ public class UIGameEnd : UIWindow
         {
             GameLogic.Singleton.SetGameFailReason(TGameFailReason.StepLimit);
             m_failReason = TGameFailReason.StepLimit;
-            Refresh();
+            RefreshBoard();
         }
         else
         {
