@@ -20,6 +20,7 @@ public class UIGameEndSpecial : UIWindow
     public override void OnShow()
     {
         base.OnShow();
+        m_giveUpBtn.isEnabled = true;
         var failReson = GameLogic.Singleton.GetFailReason();
         switch (failReson) 
         { 
