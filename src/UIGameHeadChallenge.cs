@@ -313,11 +313,14 @@ public class UIGameHeadChallenge : GameHead.UIGameHeadBossBase, IGameHeadNormal,
             }
         }
 
-        // With no further waiting goal there is no slide tween to end, so the queue is released at
-        // once.
+        // With no further waiting goal there is no slide tween to end, so the queue is released
+        // after the swap has run.
         if (nextWaitCollectAnimIndex == -1)
         {
-            m_bMovingTarget = false;
+            Timer.AddDelayFunc(tween.duration, () =>
+            {
+                m_bMovingTarget = false;
+            });
             return;
         }
 
