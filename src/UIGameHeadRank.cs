@@ -427,10 +427,12 @@ public class UIGameHeadRank : UIWindow
 			}
 			if (stampItem != null) {
 				stampItem.rank = myRank;
-				RefreshItem(stampItem.trans, false, stampItem.rank);
 			}
 			
 			myRank = newRank;
+			if (stampItem != null) {
+				RefreshItem(stampItem.trans, false, stampItem.rank);
+			}
 			UIWindowManager.Singleton.GetUIWindow<UIGameProgressChallenge>().OnChangeRank (myRank);
 		}
 		
