@@ -97,8 +97,11 @@ public class UIGameProgress : UIWindow, IGameProgress
         base.OnUpdate();
         int iLastScore = m_currentScore;
         // Eases the shown score toward the target by a fraction of the gap each frame; the int
-        // cast truncates, so once the gap is small the value can stall short of the target.
-        m_currentScore = (int)Mathf.Lerp(m_currentScore, m_targetScore, Time.deltaTime * 5f);
+        // cast truncates, so a small gap closes by at least one point per frame.
+        int nextScore = (int)Mathf.Lerp(m_currentScore, m_targetScore, Time.deltaTime * 5f);
+        if (nextScore == m_currentScore && m_currentScore != m_targetScore)
+            nextScore += Math.Sign(m_targetScore - m_currentScore);
+        m_currentScore = nextScore;
         if (iLastScore != m_currentScore)
         {
             // StarScore[2] is the three-star score and maps to a full bar. Reset only positions
