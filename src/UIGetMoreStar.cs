@@ -90,6 +90,7 @@ public class UIGetMoreStar : UIWindow
 				GlobalVars.CurStageNum = m_availableLevels[m_curSelectIndex];
 				HeartManager.EnterStage();
 				Clear();
+				SetHideWindowCallback(Clear);
 				// Loading into the game only happens when the current flow is none of Normal,
 				// Challenge or Riddle. The flow is then switched to Normal.
 				if (GlobalVars.CurAppFlow != TAppFlow.GameMode_Normal && GlobalVars.CurAppFlow != TAppFlow.GameMode_Challenge && GlobalVars.CurAppFlow != TAppFlow.GameMode_Riddle)
