@@ -33,6 +33,7 @@ public class UILevelComment : UIWindow
     List<CloudCommentData> m_comments = new List<CloudCommentData>();
 
     int m_pageNum;
+    int m_refreshSerial;
 
     public override void OnCreate()
     {
@@ -158,7 +159,15 @@ public class UILevelComment : UIWindow
 
         // The first load asks for 10 comments. Later loads ask for the current count plus 5.
         m_pageNum = 10;
-        LevelCommentManager.Singleton.GetCommentList(m_level, m_pageNum, RefreshCommentList);
+        int serial = ++m_refreshSerial;
+        LevelCommentManager.Singleton.GetCommentList(m_level, m_pageNum, comments =>
+        {
+            // A reply from an earlier refresh is dropped.
+            if (serial == m_refreshSerial)
+            {
+                RefreshCommentList(comments);
+            }
+        });
         m_list.ResetPosition();
     }
 
@@ -339,6 +348,14 @@ public class UILevelComment : UIWindow
         m_pageNum = 5;
         // Requests the whole list up to five past what is shown, and the append step trims off the
         // part already displayed.
-        LevelCommentManager.Singleton.GetCommentList(m_level, m_comments.Count + m_pageNum, AppendCommentList);
+        int serial = m_refreshSerial;
+        LevelCommentManager.Singleton.GetCommentList(m_level, m_comments.Count + m_pageNum, comments =>
+        {
+            // A reply that comes after a refresh to another level is dropped.
+            if (serial == m_refreshSerial)
+            {
+                AppendCommentList(comments);
+            }
+        });
     }
 }
