@@ -176,6 +176,10 @@ public class UILevelCommentEdit : UIWindow
         {
             m_confirmCommentBtn.isEnabled = true;
         }
+        else
+        {
+            m_confirmCommentBtn.isEnabled = false;
+        }
         m_leftInputTxt.text = String.Format(Localization.Get("UILevelCommentEditLeft"), (m_commentInput.characterLimit - m_commentInput.value.Length));
     }
 
