@@ -679,6 +679,7 @@ public class UIPetList : UIWindow
 
         AudioController.Play("PetLevelUp");
         m_isPlayLevelUpEffect = true;
+        PetEnum levelUpPetId = m_currentPet.id;
         // The body sprite is hidden until the delayed RefreshPet runs, because ChangeBodyImg turns
         // it back on.
         m_sprBody.gameObject.SetActive(false);
@@ -687,7 +688,7 @@ public class UIPetList : UIWindow
             m_levelUpBtn.isEnabled = levelUpEnabled;
             // The level is raised only after the 0.5 s delay. The refreshes, mission and
             // achievement updates follow in that order so they see the new level.
-            PetManager.Singleton.LevelUpWithoutGoldOrPetPoint(m_currentPet.id);
+            PetManager.Singleton.LevelUpWithoutGoldOrPetPoint(levelUpPetId);
             RefreshPet();
 
             RefreshPetList();
