@@ -157,6 +157,7 @@ public class UIPreGameItem : UIWindow
 				uilabel.gameObject.SetActive(true);
 				uilabel.text = Localization.Get("Intro_" + UIPreGameItem.itemList[i].ToString(), true);
 				uilabel2.gameObject.SetActive(false);
+				uilabel3.gameObject.SetActive(true);
 				uilabel3.text = GameUserItemManager.Instance.GetItemCount(UIPreGameItem.itemList[i]).ToString();
 				this.m_items[i].isEnabled = true;
 			}
