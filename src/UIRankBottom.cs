@@ -79,9 +79,7 @@ public class UIRankBottom : UIWindow
 		this.m_friendRankBtn.gameObject.SetActive(false);
 		this.m_isRankMoving = false;
 		this.m_isRefreshRank = true;
-		// The window hides itself right after showing, with its display state already reset for
-		// the next time it opens.
-		base.HideWindow(true);
+		// The display state is reset each time the window opens.
 	}
 
 	public override void OnHide()
@@ -96,6 +94,7 @@ public class UIRankBottom : UIWindow
 		if (this.m_isRefreshRank)
 		{
 			this.m_isRefreshRank = false;
+			this.RefreshFriendsRank();
 		}
 	}
 
