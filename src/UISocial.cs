@@ -388,7 +388,8 @@ public class UISocial : UIWindow
             {
                 MapController.Instance.RefreshMapStages();
                 RefreshMessages();
-                RefreshFriends();
+                if (m_curTab == 0)
+                    RefreshFriends();
                 PendingFriendCount--;
             }
             RefreshMessageItem(index);
@@ -690,6 +691,7 @@ public class UISocial : UIWindow
 
         Match3Application.Singleton.mCurGameState.ClosePopUpWindow(true, false);
         RefreshFriends();
+        SetDelFriendCheckVisible(false);
     }
 
     void OnCancleDelFriend()
