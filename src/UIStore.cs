@@ -35,6 +35,7 @@ using UnityEngine;
         private List<UIPanel> m_coinPanels = new List<UIPanel>();
         private List<Transform> m_payTypeTrans = new List<Transform>();
         private float m_showTime = 0;
+        private bool m_noCoinPaymentShown = false;
 
         public override void OnCreate()
         {
@@ -491,6 +492,7 @@ using UnityEngine;
                 return;
 
             m_curTabType = tab;
+            m_noCoinPaymentShown = false;
             for (int i = 0; i < m_tabs.Length; i++)
             {
                 if (i == (int)tab)
@@ -533,6 +535,7 @@ using UnityEngine;
         public override void OnHide()
         {
             base.OnHide();
+            m_noCoinPaymentShown = false;
             // A close within 2 seconds of the last OnShow lowers the player's pay score.
             if (Timer.GetSysTimeSinceStartUp() - m_showTime < 2)
             {
@@ -558,11 +561,12 @@ using UnityEngine;
                 }
             }
             // With no usable payment type, the coin tab has nothing to show, so a message is
-            // raised while that tab is open.
+            // raised once each time that tab is opened.
             if (m_curTabType == StoreTab.COIN)
             {
-                if(m_paymentTypes.Count == 0)
+                if(m_paymentTypes.Count == 0 && !m_noCoinPaymentShown)
                 {
+                    m_noCoinPaymentShown = true;
                     UIMessageBox.Show(Localization.Get("UIStoreNoCoinPayment"));
                 }
             }
@@ -598,6 +602,7 @@ using UnityEngine;
                     m_giftbagTrans.Add(trans);
                 }
 
+                m_giftbagTrans[i].trans.gameObject.SetActive(true);
                 m_giftbagTrans[i].RefreshInfo(HasSaleGitBag[j]);
                 
                 m_giftbagTrans[i].trans.LocalPositionY(pos_y);
