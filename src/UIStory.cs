@@ -36,8 +36,9 @@ public class UIStory : UIWindow {
         // The follow-up runs once, only after the hide effect ends, and is cleared so a later
         // close cannot run it again.
         base.OnHideEffectPlayOver();
-        if (m_afterDialogFunc != null) m_afterDialogFunc();
+        Action func = m_afterDialogFunc;
         m_afterDialogFunc = null;
+        if (func != null) func();
     }
 
     public void ShowBlockText(StoryData story,Action func) {
