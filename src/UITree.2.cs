@@ -51,11 +51,12 @@ public class UITreeRebirth : UIWindow
         var rewards = TreeManager.Singleton.TreeRewards[m_layer][m_leaf];
         for (int i = 0; i < rewards.Length && i < m_rewardTrans.Length; ++i)
         {
+            m_rewardTrans[i].gameObject.SetActive(true);
             RefreshReward(i, rewards[i]);
         }
 
         // Hides the unused slots when a leaf has fewer rewards than there are slots. Slots that
-        // are used are not re-activated here.
+        // are used are re-activated in the loop above.
         for (int i = rewards.Length; i < m_rewardTrans.Length; ++i)
         {
             m_rewardTrans[i].gameObject.SetActive(false);
@@ -97,9 +98,8 @@ public class UITreeRebirth : UIWindow
         {
             iconItem.gameObject.SetActive(false);
             iconFunction.gameObject.SetActive(true);
-            // Both branches pass iconItem to UITree.SetFunctionIcon, including this one where
-            // iconItem has just been hidden.
-            UITree.SetFunctionIcon(iconItem, treeFunction);
+            // This branch passes the visible iconFunction to UITree.SetFunctionIcon.
+            UITree.SetFunctionIcon(iconFunction, treeFunction);
         }
     }
 
@@ -174,6 +174,7 @@ public class UITreeSelectLeaf : UIWindow
         var rewards = TreeManager.Singleton.TreeRewards[m_layer][m_leaf];
         for (int i = 0; i < rewards.Length && i < m_rewardTrans.Length; ++i)
         {
+            m_rewardTrans[i].gameObject.SetActive(true);
             RefreshReward(i, rewards[i]);
         }
 
@@ -516,7 +517,8 @@ public class UITreeWateringOperation : UIWindow
         base.OnHide();
 
         // Every spawned bottle and item icon lives under m_bottles, so each round starts with an
-        // empty field. TimedReward entries are not removed from m_timedRewards here.
+        // empty field. TimedReward entries are removed from m_timedRewards here as well.
+        m_timedRewards.Clear();
         for (int i = 0; i < m_bottles.childCount; i++)
         {
             Object.Destroy(m_bottles.GetChild(i).gameObject);
@@ -797,6 +799,8 @@ public class UITreeWateringResult : UIWindow
         m_goldBottleCountTxt.text = "X" + m_goldBottleCount.ToString();
 
 
+        m_confirmBtn.isEnabled = true;
+
         // Each gold bottle counts as ten plain bottles. For example, 12 bottles and 2 gold bottles
         // with a reduce time of 60 gives (12 + 2*10) * 60 = 1920 seconds, shown as 0 hours and 32
         // minutes.
@@ -859,7 +863,7 @@ public class UITreeWateringResult : UIWindow
     {
         
         // The button is disabled so a second tap cannot grant the time reduction twice while the
-        // rewards are flying. It is not re-enabled in the code shown.
+        // rewards are flying. It is re-enabled when the window is shown again.
         m_confirmBtn.isEnabled = false;
 
         // With no items there is nothing to fly, so the time reduction is applied right away and
