@@ -235,6 +235,11 @@ public class UIUserInfo : UIWindowDelayShow {
             ubtn.transform.FindChild("PetLevel").gameObject.SetActive(false);
 
         }
+        for (int i = Mathf.Max(length, 8); i < m_petItems.Length; i++)
+        {
+            if (m_petItems[i] != null)
+                m_petItems[i].gameObject.SetActive(false);
+        }
     }
 
     void ChangeBodyImg(PetEnum petID)
@@ -349,7 +354,8 @@ public class UIUserInfo : UIWindowDelayShow {
         {
             m_lableName.text = LocalUser.Current.DisplayName;            
         }
-        m_lableName.text = "用户";
+        else
+            m_lableName.text = "用户";
         m_userId.text = DB.GetString("UserShortId");
         // The level shown is never below 1.
         GetChildComponent<UILabel>("LevelTxt").text = LocalUser.Current.StageAvailableCount <= 0 ? "1" : LocalUser.Current.StageAvailableCount.ToString();
