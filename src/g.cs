@@ -312,6 +312,11 @@ public class ArchivementManager: BaseManager
             achivement.currentProgress = achivement.targets.Count - 1;
             achivement.state = ArchivementState.Finished;
           }
+          else if (achivement.state == ArchivementState.Finished &&
+                   achivement.currentProgress != achivement.targets.Count - 1)
+          {
+            achivement.state = ArchivementState.Collecting;
+          }
         }
       }
       // Live statistics are re-applied to the merged data, which may move tiers into CanGetReward,
