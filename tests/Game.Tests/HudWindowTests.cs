@@ -51,6 +51,18 @@ public class HudWindowTests : IClassFixture<ReturningPlayer>
     }
 
     [Fact]
+    public void MyInfoShowsThePlayersName()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            run.Save("Strings", "DisplayName", "Mia");
+            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "click MainMenu/MainBtn",
+                "click MainMenuItems/MyInfoBtn", "frames 60", "screen");
+            Assert.Contains("label Main/LabelName: Mia\n", screen.Replace("\r", ""));
+        }
+    }
+
+    [Fact]
     public void OutOnTheMapAsksFirstThenGoesBackOrQuits()
     {
         using (GameRun run = new GameRun(m_player.Run))

@@ -32,4 +32,19 @@ public class RewardTests : IClassFixture<ReturningPlayer>
             Assert.Contains("MoneyNumber: 10", again);
         }
     }
+
+    [Fact]
+    public void TheNextStepCountsEveryStageWonSoFar()
+    {
+        using (GameRun run = new GameRun(m_player.Run))
+        {
+            // Four stages won (the saved count is masked by its key).
+            run.Save("Strings", "FinishedStageCount", (int.Parse(run.SavedString("FinishedStageCount")) ^ 1 ^ 4).ToString());
+            string screen = run.Play("frames 200", "click UILogin/PlayBtn", "frames 200", "click UIDailyRewards/CloseBtn", "frames 30",
+                "click MainMenu/MainBtn", "click MainMenuItems/ArchivementBoard/ArchivementBtn", "frames 60",
+                "click List/Item0/GetRewardBtn", "frames 60", "screen");
+            Assert.Contains("label Item0/CollectInfo: Finish 5 stages", screen);
+            Assert.Contains("label Item0/TargetCount: 4/5", screen);
+        }
+    }
 }
