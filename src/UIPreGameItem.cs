@@ -48,9 +48,7 @@ public class UIPreGameItem : UIWindow
 		base.OnCreate();
 		this.m_restStep = this.GetChildComponent<UISprite>("RestStepTxt");
 		this.m_items[0] = this.mUIObject.transform.FindChild<UIButton>("Body/List/Item1");
-		// The loop bound is a literal 3 rather than ItemNum; the two must stay equal or m_items
-		// gets a null slot.
-		for (int i = 0; i < 3; i++)
+		for (int i = 0; i < UIPreGameItem.ItemNum; i++)
 		{
 			// Copied into a local so each click delegate captures its own index instead of the
 			// shared loop variable.
