@@ -121,7 +121,7 @@ public class TelviDor : MBSingleton<TelviDor>
     {
         string[] array = result.Split('|');
         AdPlatform adPlatform = (AdPlatform)Enum.Parse(typeof(AdPlatform), array[0]);
-        AdType adType = (AdType)((int)array[1].ToInt());
+        AdType adType = (AdType)array[1].ToInt();
         string text = array[2];
         string text2 = array[3];
         switch (text)
