@@ -449,10 +449,10 @@ public class GameHeadNormalCollectTarget
             AddFreeFlyTargets();
         }
 
-        // The pool is a free list: the head item is taken here and returned by AddLast when its
-        // delay ends. It is not removed here, so a second call within 0.32 s gets the same object
-        // and restarts its clip.
+        // The pool is a free list: the head item is taken out here and returned by AddLast when its
+        // delay ends, so a second call within 0.32 s gets another object.
         var ani = m_freeFlyTargets.First;   //拿出第一个可用图片对象
+        m_freeFlyTargets.RemoveFirst();
         ani.GetComponent<UISprite>().spriteName = spriteName;   
         ani.gameObject.SetActive(true);
         Vector3 localpos = trans.localPosition;

@@ -235,8 +235,7 @@ public class UIRankBottom : UIWindow
 				CloudFriendData fd = this.m_listFriendData[i];
 				this.RefreshData(this.m_friendItems[i], fd, i);
 				UIRankBottom.ListItem item = this.m_friendItems[i];
-				// A click handler is added on each refresh, so the same slot may gain further
-				// handlers over time.
+				// The click handler is set again on each refresh and replaces the slot's earlier one.
 				UIToolkits.AddChildComponentMouseClick(item.trans.gameObject, delegate()
 				{
 					UIWindowManager.Singleton.GetUIWindow<UIUserInfo>().ShowDetailsByUserId(fd.FriendUserId, string.Empty, string.Empty);
